@@ -1,0 +1,183 @@
+using ConsoleCPUOC_Background;
+using CPUOC_Background;
+using CPUOC_Background.Model;
+using Intel.Overclocking.SDK.Tuning;
+using System.Security.Principal;
+using XtuCommon;
+
+namespace ConsoleCPUOC_Background
+{
+internal partial class Program
+{
+    private static void SetRatioDefaultOffset()
+    {
+        bool saveEnable = false;
+        byte[] b = new byte[1];
+        // One byte is read from the app settings at 6, 252 into b[0]. b has length 1 to hold
+        // exactly that byte.
+        DCHU.ReadAppSettings(6, 252, 1, ref b[0]);
+        // The offset is one unsigned byte, so it is always 0 to 255 and can only raise each core's
+        // ratio above its default, never lower it. The same offset is added to every core.
+        int setRatioDefaultOffset = (int)b[0];
+        decimal ratioOffset = 0.0m;
+        decimal defaultValue = 0.0m;
+        // The log is gathered here and written once, at the end of the method, with one line per
+        // core. Each line has either the target ratio or "null".
+        string outlog = "";
+
+        //C1
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 29) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 29).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 29).DefaultValue;
+            // DoubleCheck gets the tuning control's Id (29 here), while SetCoreRatio gets the core
+            // number (1 here). The pairs used are 1=29, 2=30, 3=31, 4=32, 5=42, 6=43, 7=96, 8=97,
+            // 9=107 and 10=108. Both numbers must change together.
+            DoubleCheck(29, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            // The cast to int drops any fraction of the target, while DoubleCheck above and the
+            // log below get the full decimal. For example, a default of 28.5 plus an offset of 2
+            // sends 30 to the core, but 30.5 is checked and logged.
+            DCHU.SetCoreRatio(1, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 1=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 1 = null" + "\r\n";
+        }
+
+        //C2
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 30) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 30).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 30).DefaultValue;
+            DoubleCheck(30, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(2, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 2=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 2 = null" + "\r\n";
+        }
+
+        //C3
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 31) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 31).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 31).DefaultValue;
+            DoubleCheck(31, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(3, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 3=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 3 = null" + "\r\n";
+        }
+
+        //C4
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 32) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 32).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 32).DefaultValue;
+            DoubleCheck(32, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(4, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 4=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 4= null" + "\r\n";
+        }
+
+        //C5
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 42) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 42).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 42).DefaultValue;
+            DoubleCheck(42, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(5, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 5=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 5= null" + "\r\n";
+        }
+
+        //C6
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 43) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 43).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 43).DefaultValue;
+            DoubleCheck(43, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(6, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 6=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 6= null" + "\r\n";
+        }
+
+        //C7
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 96) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 96).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 96).DefaultValue;
+            DoubleCheck(96, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(7, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 7=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 7= null" + "\r\n";
+        }
+
+        //C8
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 97) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 97).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 97).DefaultValue;
+            DoubleCheck(97, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(8, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 8=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 8= null" + "\r\n";
+        }
+
+        //C9
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 107) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 107).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 107).DefaultValue;
+            DoubleCheck(107, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(9, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 9=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 9= null" + "\r\n";
+        }
+
+        //C10
+        if (GlobalOCModel.TuningControls.Find(x => x.Id == 108) != null)
+        {
+            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 108).ActiveValue;
+            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 108).DefaultValue;
+            DoubleCheck(108, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(10, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 10=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+        }
+        else
+        {
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 10= null" + "\r\n";
+        }
+
+        // The tuning changes from every DoubleCheck call are committed together here, once, after
+        // all ten cores are handled. A core whose control was missing adds nothing to this batch,
+        // but the others are still applied.
+        GlobalOCModel.SetTuning.ApplyChanges(false);
+        // The log is written after ApplyChanges returns, so it is never written if ApplyChanges
+        // throws.
+        DebugLog.WriteDbgLog2Outlog(outlog);
+    }
+}
+}
