@@ -3,7 +3,6 @@ using System.ServiceProcess;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Management.Instrumentation;
 using System.Timers;
 /*Import GalaSoft.MvvmLight.dll*/
 using GalaSoft.MvvmLight.Messaging;

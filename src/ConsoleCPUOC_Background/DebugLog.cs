@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Management;
-using System.Management.Instrumentation;
 using System.Timers;
 /*Import GalaSoft.MvvmLight.dll*/
 using GalaSoft.MvvmLight.Messaging;

@@ -1,4 +1,3 @@
-using CPUOC_Background.PowerOC;
 using Intel.Overclocking.SDK;
 using Intel.Overclocking.SDK.ServiceInfo;
 using Intel.Overclocking.SDK.Tuning;
@@ -9,20 +8,6 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using System.Timers;
-using XtuCommon;
-using XtuCommon.Interop;
-using XtuCommon.Setting;
-using XtuCommon.Setting.Application;
-using XtuCommon.Version;
-using XtuCommon.Version.Checker;
-using XtuService.File;
-using XtuService.File.CmdReader;
-using XtuService.File.CmdReceiver;
-using XtuService.File.CmdWriter;
-using XtuService.Service;
-using XtuService.Tuning.TuningTable;
-using XtuService.Tuning.TuningTable.Factory;
-using static CPUOC_Background.Enum.UnderVoltingMode;
 using Timer = System.Timers.Timer;
 
 namespace ConsoleCPUOC_Background

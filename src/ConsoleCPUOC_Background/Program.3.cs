@@ -1,13 +1,5 @@
 using ConsoleCPUOC_Background;
-using CPUOC_4.Controller;
-using CPUOC_4.UI;
-using CPUOC_4.UI.SubPages;
-using CPUOC_4.ViewModel;
 using CPUOC_Background.Model;
-using Intel.Overclocking.SDK.Device;
-using Intel.Overclocking.SDK.SetTuning;
-using Intel.Overclocking.SDK.Sku;
-using Intel.Overclocking.SDK.Telemetry.SnapShot;
 using Intel.Overclocking.SDK.Tuning;
 using Microsoft.PowerShell;
 using System;
@@ -17,7 +9,6 @@ using System.Management.Automation.Runspaces;
 using System.ServiceProcess;
 using System.Threading;
 using System.Timers;
-using XtuService.Common;
 
 namespace ConsoleCPUOC_Background
 {

@@ -3,7 +3,6 @@ using CPUOC_Background;
 using CPUOC_Background.Model;
 using Intel.Overclocking.SDK.Tuning;
 using System.Security.Principal;
-using XtuCommon;
 
 namespace ConsoleCPUOC_Background
 {

@@ -26,6 +26,8 @@ namespace ConsoleCPUOC_Background
         static battery BAT_PowerStatus = new battery();
         static bool CPUCore1WithDefaultValue = false;
         static OverClockModel GlobalOCModel = null;
+        static EventLog inlog = null;
+        static PerformanceCounter cpuCounterClock = new PerformanceCounter("Processor Information", "% Processor Performance", "_Total");
         // For Compatibility, from XTU 4.1.0.18 pop up: application wait xtu service
         static int _InitType = 0;
         // For Compatibility, WMI122, Bit: 23, support overclocking

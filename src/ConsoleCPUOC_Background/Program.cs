@@ -1,9 +1,6 @@
 using CPUOC_Background;
 using CPUOC_Background.Model;
 using Intel.Overclocking.SDK;
-using Intel.Overclocking.SDK.Monitor;
-using Microsoft.PowerShell.Commands;
-using Microsoft.PowerShell.Commands.Internal.Format;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -14,6 +11,27 @@ namespace ConsoleCPUOC_Background
 {
     partial class Program
     {
+        /// <summary>
+        /// Publishes the defaults and current settings, then stays alive: the event-log handler
+        /// and the per-second timer do the rest.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            SetLockForWaitingCC30_BG(true);
+            CheckXTUService();
+            CheckPlatformCompatibility();
+            CheckIfXTUServiceIsOK();
+            if (!LoadingDataFromXTU())
+            {
+                return;
+            }
+            _CustomId = dchuModel.GetCustomId();
+            CheckUnderVoltingController();
+            InitialEventLog();
+            SetLockForWaitingCC30_BG(false);
+            System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+        }
+
         /// <summary>
         /// Reads limits, defaults and current settings from the tuning model and writes each to the
         /// app settings, building a single log text along the way. It returns false if no core

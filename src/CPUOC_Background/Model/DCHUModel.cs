@@ -277,5 +277,26 @@ namespace CPUOC_Background.Model
             MIVOLIX    = 5,
             Britedor  = 6
         }
+
+        /// <summary>
+        /// App-settings pages; EmGetB00D is the page that holds the per-second CPU information.
+        /// </summary>
+        public enum Xmodel
+        {
+            EmGetB00D = 6
+        }
+    }
+
+    /// <summary>
+    /// Offsets of the per-second CPU information in page EmGetB00D, as DCHU.GetCPU_Freq,
+    /// GetCPU_Voltage, GetCPU_Utilization, GetCPU_Temperature and GetRAMClock read them.
+    /// </summary>
+    enum EmGetB00D
+    {
+        D_CPU_CLOCK = 9,
+        D_CORE_VOLTAGE = 13,
+        D_CPU_USAGE = 21,
+        D_CPU_TEMPERATURE = 22,
+        D_MC_FRENQUENCY = 23
     }
 }

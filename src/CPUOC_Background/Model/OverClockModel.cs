@@ -16,7 +16,6 @@ using GalaSoft.MvvmLight;
 using Intel.Overclocking.SDK.Monitoring;
 using Intel.Overclocking.SDK.ServiceInfo;
 using Intel.Overclocking.SDK.Tuning;
-using IronCity.Common;
 
 namespace CPUOC_Background.Model
 {

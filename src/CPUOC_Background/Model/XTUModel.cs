@@ -1,9 +1,6 @@
 using ConsoleCPUOC_Background;
-using IronCity.Common;
 using Intel.Overclocking.SDK;
-using Intel.Overclocking.SDK.Info;
 using Intel.Overclocking.SDK.Monitoring;
-using Intel.Overclocking.SDK.ProcData;
 using Intel.Overclocking.SDK.ServiceInfo;
 using Intel.Overclocking.SDK.Tuning;
 using System;
@@ -16,7 +13,6 @@ using System.Management.Automation;
 using System.Management;
 using System.ServiceProcess;
 using System.Diagnostics.Eventing.Reader;
-using Xtu.Common;
 using System.Threading;
 
 namespace CPUOC_Background.Model

@@ -1,0 +1,6 @@
+namespace CPUOC_Background.View
+{
+    class battery
+    {
+    }
+}
