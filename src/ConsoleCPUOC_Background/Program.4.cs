@@ -29,14 +29,12 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 29).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 29).DefaultValue;
-            // DoubleCheck gets the tuning control's Id (29 here), while SetCoreRatio gets the core
-            // number (1 here). The pairs used are 1=29, 2=30, 3=31, 4=32, 5=42, 6=43, 7=96, 8=97,
-            // 9=107 and 10=108. Both numbers must change together.
+            // DoubleCheck and SetCoreRatio both get the tuning control's Id (29 here).
             DoubleCheck(29, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
             // The cast to int drops any fraction of the target, while DoubleCheck above and the
             // log below get the full decimal. For example, a default of 28.5 plus an offset of 2
             // sends 30 to the core, but 30.5 is checked and logged.
-            DCHU.SetCoreRatio(1, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(29, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 1=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -50,7 +48,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 30).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 30).DefaultValue;
             DoubleCheck(30, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(2, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(30, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 2=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -64,7 +62,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 31).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 31).DefaultValue;
             DoubleCheck(31, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(3, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(31, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 3=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -78,7 +76,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 32).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 32).DefaultValue;
             DoubleCheck(32, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(4, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(32, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 4=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -92,7 +90,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 42).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 42).DefaultValue;
             DoubleCheck(42, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(5, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(42, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 5=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -106,7 +104,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 43).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 43).DefaultValue;
             DoubleCheck(43, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(6, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(43, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 6=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -120,7 +118,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 96).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 96).DefaultValue;
             DoubleCheck(96, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(7, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(96, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 7=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -134,7 +132,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 97).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 97).DefaultValue;
             DoubleCheck(97, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(8, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(97, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 8=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -148,7 +146,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 107).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 107).DefaultValue;
             DoubleCheck(107, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(9, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(107, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 9=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
@@ -162,7 +160,7 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 108).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 108).DefaultValue;
             DoubleCheck(108, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(10, (int)(defaultValue + (decimal)setRatioDefaultOffset));
+            DCHU.SetCoreRatio(108, (int)(defaultValue + (decimal)setRatioDefaultOffset));
             outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 10=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
         }
         else

@@ -159,11 +159,8 @@ namespace ConsoleCPUOC_Background
                     if (GlobalOCModel.TuningControls.Find(x => x.Id == 83u) != null
                         && GlobalOCModel.TuningControls.Find(x => x.Id == 100u) != null)
                     {
-                        // Control 81 is passed whatever defaultValue is left over from the last
-                        // block that set it. That is the CPU VR default if control 102 exists,
-                        // otherwise the PL2, PL time or PL1 default depending on powerMode, or 0
-                        // if none of them ran.
-                        DoubleCheck(81u, defaultValue, GlobalOCModel);
+                        // Control 81 is passed its own DefaultValue, as in SetXTUToXTU.
+                        DoubleCheck(81u, GlobalOCModel.TuningControls.Find(x => x.Id == 81u).DefaultValue, GlobalOCModel);
                         log1 += "CPUOC_BG, LoadDefault CPU Graphics Core and Graphics Media Voltage 0x51, \r\n";
                         // Control 34 is not itself checked for null. It relies on being present
                         // whenever 83 and 100 are.

@@ -550,7 +550,7 @@ namespace ConsoleCPUOC_Background
                             DCHU.WriteAppSettings(9, 220, 1, bTemp3);
                             break;
                         case 149:
-                            DCHU.WriteAppSettings(6, 222, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 222, 1, bTemp3);
                             break;
                         case 2500:
                             DCHU.WriteAppSettings(9, 224, 1, bTemp3);
