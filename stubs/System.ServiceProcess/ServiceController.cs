@@ -89,7 +89,7 @@ namespace System.ServiceProcess
         {
             if (!File.Exists(FilePath))
                 return new List<string[]>();
-            return File.ReadAllLines(FilePath).Where(l => l.Contains("|")).Select(l => l.Split('|').Select(f => f.Trim()).ToArray()).ToList();
+            return File.ReadAllLines(FilePath).Where(l => l.Contains("|") && !l.StartsWith("#")).Select(l => l.Split('|').Select(f => f.Trim()).ToArray()).ToList();
         }
 
         private void Write(ServiceControllerStatus newStatus)
