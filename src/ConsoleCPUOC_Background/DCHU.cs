@@ -419,9 +419,8 @@ namespace ConsoleCPUOC_Background
 			return Voltage;
 		}
 		/// <summary>
-		/// Ids 141..144 read 2 bytes and the rest read 1, all at 2-byte spacing. A 2-byte value
-		/// above 0x7FFF comes back negative, for example 0xFFFF gives -1. A 1-byte read stays
-		/// 0..255. Unknown ids return 0.
+		/// Each id reads 2 bytes, at 2-byte spacing. A value above 0x7FFF comes back negative,
+		/// for example 0xFFFF gives -1. Unknown ids return 0.
 		/// </summary>
 		public static short GetOtherOverrideVoltageValue(int id)
 		{
@@ -451,113 +450,113 @@ namespace ConsoleCPUOC_Background
 					}
 				case 145:
 					{
-						ReadAppSettings(9, 214, 1, ref buffer[0]);
+						ReadAppSettings(9, 214, 2, ref buffer[0]);
 						break;
 					}
 				case 146:
 					{
-						ReadAppSettings(9, 216, 1, ref buffer[0]);
+						ReadAppSettings(9, 216, 2, ref buffer[0]);
 						break;
 					}
 				case 147:
 					{
 
-						ReadAppSettings(9, 218, 1, ref buffer[0]);
+						ReadAppSettings(9, 218, 2, ref buffer[0]);
 						break;
 					}
 				case 148:
 					{
 
-						ReadAppSettings(9, 220, 1, ref buffer[0]);
+						ReadAppSettings(9, 220, 2, ref buffer[0]);
 						break;
 					}
 				case 149:
 					{
 
-						ReadAppSettings(9, 222, 1, ref buffer[0]);
+						ReadAppSettings(9, 222, 2, ref buffer[0]);
 						break;
 					}
 				case 2500:
 					{
-						ReadAppSettings(9, 224, 1, ref buffer[0]);
+						ReadAppSettings(9, 224, 2, ref buffer[0]);
 						break;
 					}
 				case 2501:
 					{
-						ReadAppSettings(9, 226, 1, ref buffer[0]);
+						ReadAppSettings(9, 226, 2, ref buffer[0]);
 						break;
 					}
 				case 2502:
 					{
-						ReadAppSettings(9, 228, 1, ref buffer[0]);
+						ReadAppSettings(9, 228, 2, ref buffer[0]);
 						break;
 					}
 				case 2503:
 					{
-						ReadAppSettings(9, 230, 1, ref buffer[0]);
+						ReadAppSettings(9, 230, 2, ref buffer[0]);
 						break;
 					}
 				case 2504:
 					{
-						ReadAppSettings(9, 232, 1, ref buffer[0]);
+						ReadAppSettings(9, 232, 2, ref buffer[0]);
 						break;
 					}
 				case 2505:
 					{
-						ReadAppSettings(9, 234, 1, ref buffer[0]);
+						ReadAppSettings(9, 234, 2, ref buffer[0]);
 						break;
 					}
 				case 2506:
 					{
-						ReadAppSettings(9, 236, 1, ref buffer[0]);
+						ReadAppSettings(9, 236, 2, ref buffer[0]);
 						break;
 					}
 				case 2507:
 					{
-						ReadAppSettings(9, 238, 1, ref buffer[0]);
+						ReadAppSettings(9, 238, 2, ref buffer[0]);
 						break;
 					}
 				case 2508:
 					{
 
-						ReadAppSettings(9, 240, 1, ref buffer[0]);
+						ReadAppSettings(9, 240, 2, ref buffer[0]);
 						break;
 					}
 				case 2509:
 					{
-						ReadAppSettings(9, 242, 1, ref buffer[0]);
+						ReadAppSettings(9, 242, 2, ref buffer[0]);
 						break;
 					}
 				case 2510:
 					{
-						ReadAppSettings(9, 244, 1, ref buffer[0]);
+						ReadAppSettings(9, 244, 2, ref buffer[0]);
 						break;
 					}
 				case 2511:
 					{
-						ReadAppSettings(9, 246, 1, ref buffer[0]);
+						ReadAppSettings(9, 246, 2, ref buffer[0]);
 						break;
 					}
 				case 2512:
 					{
 
-						ReadAppSettings(9, 248, 1, ref buffer[0]);
+						ReadAppSettings(9, 248, 2, ref buffer[0]);
 						break;
 					}
 				case 2513:
 					{
 
-						ReadAppSettings(9, 250, 1, ref buffer[0]);
+						ReadAppSettings(9, 250, 2, ref buffer[0]);
 						break;
 					}
 				case 2514:
 					{
-						ReadAppSettings(9, 252, 1, ref buffer[0]);
+						ReadAppSettings(9, 252, 2, ref buffer[0]);
 						break;
 					}
 				case 2515:
 					{
-						ReadAppSettings(9, 254, 1, ref buffer[0]);
+						ReadAppSettings(9, 254, 2, ref buffer[0]);
 						break;
 					}
 			}

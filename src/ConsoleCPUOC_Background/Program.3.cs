@@ -331,10 +331,17 @@ namespace ConsoleCPUOC_Background
             {
                 msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU E Core 16 = null\r\n";
             }
-            // Control 140 (0x8C, as the log line says) is set to zero directly. It gets no
-            // existence check and no DoubleCheck.
-            GlobalOCModel.Write_XTU(140, 0, out isError);
-            msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU CPU voltage 0x8C, \r\n";
+            // Control 140 (0x8C, as the log line says) is set to zero directly, with no
+            // DoubleCheck.
+            if (null != GlobalOCModel.TuningControls.Find(x => x.Id == 140U))
+            {
+                GlobalOCModel.Write_XTU(140, 0, out isError);
+                msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU CPU voltage 0x8C, \r\n";
+            }
+            else
+            {
+                msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU CPU voltage 0x8C = null\r\n";
+            }
             foreach (KeyValuePair<decimal, short> pair in GlobalOCModel.Default_Other_Cores_Voltage_Override)
             {
                 // The override keys are decimals that are cast straight to uint ids. A fractional

@@ -104,13 +104,17 @@ namespace ConsoleCPUOC_Background
             {
                 #region CPU Voltage override ID 0x8C
 
-                // Unlike the other blocks, this lookup is not null-checked. If control 140 is
-                // absent, reading DefaultValue throws and the method stops before ApplyChanges is
-                // reached.
-                value = GlobalOCModel.TuningControls.Find(x => x.Id == 140u).DefaultValue;
-                // The write result goes into isExecuteSuccess, but nothing reads it.
-                GlobalOCModel.Write_XTU(140u, value, out isExecuteSuccess);
-                log1 += "CPUOC_BG, LoadDefault CPU voltage 0x8C, defaultValue=" + value.ToString() + "\r\n";
+                if (GlobalOCModel.TuningControls.Find(x => x.Id == 140u) != null)
+                {
+                    value = GlobalOCModel.TuningControls.Find(x => x.Id == 140u).DefaultValue;
+                    // The write result goes into isExecuteSuccess, but nothing reads it.
+                    GlobalOCModel.Write_XTU(140u, value, out isExecuteSuccess);
+                    log1 += "CPUOC_BG, LoadDefault CPU voltage 0x8C, defaultValue=" + value.ToString() + "\r\n";
+                }
+                else
+                {
+                    log1 += "CPUOC_BG, LoadDefault CPU voltage 0x8C = null\r\n";
+                }
 
                 #endregion
 

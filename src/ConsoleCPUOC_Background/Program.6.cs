@@ -39,8 +39,8 @@ namespace ConsoleCPUOC_Background
         /// <summary>
         /// Resets CPU voltage, voltage overrides, voltage offsets, graphics voltages and per-core
         /// ratios to their defaults, in a fixed order. Most controls that are absent from
-        /// TuningControls are logged as ERROR and skipped. Control 140 and the ids in the two
-        /// default dictionaries are looked up without a null check, so they are assumed to exist.
+        /// TuningControls are logged as ERROR and skipped. The ids in the two default dictionaries
+        /// are looked up without a null check, so they are assumed to exist.
         /// All writes are committed by one ApplyChanges call at the end.
         /// </summary>
         private static void SetXTUToXTU()
@@ -73,9 +73,16 @@ namespace ConsoleCPUOC_Background
                 #endregion
             #region Font_Override
             // Control 140 is reset to the DefaultValue reported by the control itself.
-            defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 140).DefaultValue;
+            if (GlobalOCModel.TuningControls.Find(x => x.Id == 140) != null)
+                {
+                defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 140).DefaultValue;
                 GlobalOCModel.Write_XTU(140, defaultValue, out goingtoChange);
                 strDebugLog = strDebugLog + "CPUOC_BG, SetXTUToXTU override voltage 0x8C, defaultValue= " + defaultValue.ToString() + "\r\n";
+                }
+                else
+                {
+                    strDebugLog = strDebugLog + "CPUOC_BG, SetXTUToXTU ERROR, override voltage 0x8C == null\r\n";
+                }
             // Each key is a control id stored as a decimal, and the cast to uint drops any
             // fraction. The value written is always 0. The control's DefaultValue is read only for
             // the log line, and the dictionary's short value is not used here.

@@ -421,17 +421,22 @@ namespace ConsoleCPUOC_Background {
             }
 
 
-            // The voltage section runs only when this flag is set. It does not check whether
-            // control 140 or the per-core ids exist before reading ActiveValue.
+            // The voltage section runs only when this flag is set. Control 140 is skipped when
+            // the SDK lacks it; the per-core ids are not checked before reading ActiveValue.
             if (IsControlCenterControlCPUUnderVolting) {
-                _oldValue = GlobalOCModel.TuningControls.Find(x => x.Id == 140).ActiveValue;
+                _oldValue = GlobalOCModel.TuningControls.Find(x => x.Id == 140)?.ActiveValue ?? 0;
                 // The P1 override voltage becomes the base that every other core's override is
                 // computed from.
                 temp_xtusetvalue = Convert.ToDecimal(DCHU.GetP1OverrideVoltageValue());
                 // Kept as a float so the per-core subtraction below is done in float arithmetic.
                 float auxValue = (float)temp_xtusetvalue;
-                DoubleCheck(140, temp_xtusetvalue, GlobalOCModel);
-                str = str + "CPUOC_BG, SetXTU P1 Override Voltage Value=" + temp_xtusetvalue.ToString() + "\r\n";
+                if (GlobalOCModel.TuningControls.Find(x => x.Id == 140) != null) {
+                    DoubleCheck(140, temp_xtusetvalue, GlobalOCModel);
+                    str = str + "CPUOC_BG, SetXTU P1 Override Voltage Value=" + temp_xtusetvalue.ToString() + "\r\n";
+                }
+                else {
+                    str += "CPUOC_BG, SetXTU ERROR, P1 Override Voltage == null\r\n";
+                }
                 // The keys of this dictionary decide which core ids receive an override. Its short
                 // values are not read here; each core's delta comes from the saved settings
                 // instead.

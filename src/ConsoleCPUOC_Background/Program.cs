@@ -529,76 +529,76 @@ namespace ConsoleCPUOC_Background
                             DCHU.WriteAppSettings(6, 211, 2, bTemp3);
                             break;
                         case 142:
-                            DCHU.WriteAppSettings(9, 208, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 208, 2, bTemp3);
                             break;
                         case 143:
-                            DCHU.WriteAppSettings(9, 210, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 210, 2, bTemp3);
                             break;
                         case 144:
-                            DCHU.WriteAppSettings(9, 212, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 212, 2, bTemp3);
                             break;
                         case 145:
-                            DCHU.WriteAppSettings(9, 214, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 214, 2, bTemp3);
                             break;
                         case 146:
-                            DCHU.WriteAppSettings(9, 216, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 216, 2, bTemp3);
                             break;
                         case 147:
-                            DCHU.WriteAppSettings(9, 218, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 218, 2, bTemp3);
                             break;
                         case 148:
-                            DCHU.WriteAppSettings(9, 220, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 220, 2, bTemp3);
                             break;
                         case 149:
-                            DCHU.WriteAppSettings(9, 222, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 222, 2, bTemp3);
                             break;
                         case 2500:
-                            DCHU.WriteAppSettings(9, 224, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 224, 2, bTemp3);
                             break;
                         case 2501:
-                            DCHU.WriteAppSettings(9, 226, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 226, 2, bTemp3);
                             break;
                         case 2502:
-                            DCHU.WriteAppSettings(9, 228, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 228, 2, bTemp3);
                             break;
                         case 2503:
-                            DCHU.WriteAppSettings(9, 230, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 230, 2, bTemp3);
                             break;
                         case 2504:
-                            DCHU.WriteAppSettings(9, 232, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 232, 2, bTemp3);
                             break;
                         case 2505:
-                            DCHU.WriteAppSettings(9, 234, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 234, 2, bTemp3);
                             break;
                         case 2506:
-                            DCHU.WriteAppSettings(9, 236, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 236, 2, bTemp3);
                             break;
                         case 2507:
-                            DCHU.WriteAppSettings(9, 238, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 238, 2, bTemp3);
                             break;
                         case 2508:
-                            DCHU.WriteAppSettings(9, 240, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 240, 2, bTemp3);
                             break;
                         case 2509:
-                            DCHU.WriteAppSettings(9, 242, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 242, 2, bTemp3);
                             break;
                         case 2510:
-                            DCHU.WriteAppSettings(9, 244, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 244, 2, bTemp3);
                             break;
                         case 2511:
-                            DCHU.WriteAppSettings(9, 246, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 246, 2, bTemp3);
                             break;
                         case 2512:
-                            DCHU.WriteAppSettings(9, 248, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 248, 2, bTemp3);
                             break;
                         case 2513:
-                            DCHU.WriteAppSettings(9, 250, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 250, 2, bTemp3);
                             break;
                         case 2514:
-                            DCHU.WriteAppSettings(9, 252, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 252, 2, bTemp3);
                             break;
                         case 2515:
-                            DCHU.WriteAppSettings(9, 254, 1, bTemp3);
+                            DCHU.WriteAppSettings(9, 254, 2, bTemp3);
                             break;
                     }
                     temp += "Current_Other_Cores_Voltage_Override, id=" + item.Key.ToString() + ", value=" + (m.Current_P1_Voltage_Override - (float)(value5 / 1000.0)).ToString() + "\r\n";

@@ -146,6 +146,23 @@ namespace ConsoleCPUOC_Background.Tests
         }
 
         [Fact]
+        public void WithoutControl140_EachVoltageResetSkipsItAndFinishes()
+        {
+            using (var run = new ProgramRun())
+            {
+                run.RemoveControl(140);
+                run.Start();
+
+                run.Run("cpuoc_bg_106", "CPUOC_BG, 106 Done.");
+                run.Run("cpuoc_bg_107", "CPUOC_BG, 107 Done.");
+                run.Run("cpuoc_bg_10a", "CPUOC_BG, 10a Done.");
+                run.Run("cpuoc_bg_10c", "CPUOC_BG, 10c Done.");
+                Assert.Contains("CPUOC_BG, SetXTUToXTU ERROR, override voltage 0x8C == null", run.OutLog());
+                Assert.Contains("CPUOC_BG, LoadDefault CPU voltage 0x8C = null", run.OutLog());
+            }
+        }
+
+        [Fact]
         public void OtherEntries_AreLoggedAsErrors_OrIgnoredWithoutThePrefix()
         {
             using (var run = new ProgramRun())

@@ -161,6 +161,12 @@ namespace ConsoleCPUOC_Background.Tests
             File.AppendAllText(Path.Combine(Folder, "xtu.state"), line + "\n");
         }
 
+        public void RemoveControl(uint id)
+        {
+            string path = Path.Combine(Folder, "xtu.state");
+            File.WriteAllLines(path, File.ReadAllLines(path).Where(l => !l.StartsWith("control|" + id + "|", StringComparison.Ordinal)));
+        }
+
         string[] StateLine(string kind, uint id)
         {
             return File.ReadAllLines(Path.Combine(Folder, "xtu.state")).Select(l => l.Split('|'))

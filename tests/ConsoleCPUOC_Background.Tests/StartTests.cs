@@ -33,6 +33,22 @@ namespace ConsoleCPUOC_Background.Tests
         }
 
         [Fact]
+        public void Start_KeepsBothBytesOfACurrentOverrideDelta_And106AppliesItBack()
+        {
+            using (var run = new ProgramRun())
+            {
+                // 1.35 V less 1.0 V is 350 thousandths, more than one byte holds.
+                run.ChangeState("control", 145, 2, "1.0");
+
+                run.Start();
+                Assert.Equal(350, BitConverter.ToInt16(run.Page(9), 214));
+
+                run.Run("cpuoc_bg_106", "CPUOC_BG, 106 Done.");
+                Assert.Equal(1.0m, run.Active(145));
+            }
+        }
+
+        [Fact]
         public void IncompatiblePlatform_EndsTheProgramAndWritesTheMessage()
         {
             using (var run = new ProgramRun())
