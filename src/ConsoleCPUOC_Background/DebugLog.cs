@@ -30,11 +30,13 @@ namespace ConsoleCPUOC_Background
 			{
 				return false;
 			}
-			EventLog eventLog = new EventLog();
-			eventLog.Source = "PowerBIOSServer_Out";
-			eventLog.Log = "OutLog";
+			using (EventLog eventLog = new EventLog())
+			{
+				eventLog.Source = "PowerBIOSServer_Out";
+				eventLog.Log = "OutLog";
 
-			eventLog.WriteEntry(log);
+				eventLog.WriteEntry(log);
+			}
 			return true;
 		}
 		public static bool WriteDbgLog2Inlog(string log)
@@ -43,11 +45,13 @@ namespace ConsoleCPUOC_Background
 			{
 				return false;
 			}
-			EventLog eventLog = new EventLog();
-			eventLog.Source = "PowerBIOSServerSource";
-			eventLog.Log = "PowerBIOSServerLog";
+			using (EventLog eventLog = new EventLog())
+			{
+				eventLog.Source = "PowerBIOSServerSource";
+				eventLog.Log = "PowerBIOSServerLog";
 
-			eventLog.WriteEntry(log);
+				eventLog.WriteEntry(log);
+			}
 			return true;
 		}
 	}	

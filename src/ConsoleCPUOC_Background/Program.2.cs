@@ -70,6 +70,7 @@ namespace ConsoleCPUOC_Background
             proc.StartInfo.Arguments = "stop xtu3service";
             proc.Start();
             proc.WaitForExit();
+            proc.Dispose();
             Thread.Sleep(1000);
             proc = new Process();
             proc.StartInfo.FileName = @"C:\Windows\System32\sc.exe";
@@ -79,6 +80,7 @@ namespace ConsoleCPUOC_Background
             proc.StartInfo.Arguments = "start xtu3service";
             proc.Start();
             proc.WaitForExit();
+            proc.Dispose();
             return;
         }
 

@@ -86,10 +86,7 @@ namespace ConsoleCPUOC_Background
                 defaultValue = value;
                 value--;
                 DoubleCheck(102u, defaultValue, GlobalOCModel);
-                // This log line prints value, which has already been decremented. With
-                // Default_CPU_VR = 100, for example, the log shows 99 even though DoubleCheck was
-                // given 100.
-                log1 += "CPUOC_BG, LoadDefault CPU VR =" + value.ToString() + "\r\n";
+                log1 += "CPUOC_BG, LoadDefault CPU VR =" + defaultValue.ToString() + "\r\n";
             }
             else
             {
@@ -328,10 +325,9 @@ namespace ConsoleCPUOC_Background
                 DoubleCheck(107u, defaultValue, GlobalOCModel);
                 log1 += "CPUOC_BG, LoadBIOSDefault P Core 10 DefaultValue=" + value.ToString() + ", set as core 9 value \r\n";
                 value--;
-                // Control 108 itself is written only when (default - 1) differs from its current
-                // ActiveValue. For example, with a default of 45 and an active value of 44, the
-                // write is skipped. With an active value of 45, it goes ahead.
-                if (value != activeValue)
+                // Control 108 itself is written only when its current ActiveValue differs from
+                // the default.
+                if (defaultValue != activeValue)
                 {
                     DoubleCheck(108u, defaultValue, GlobalOCModel);
                     log1 += "CPUOC_BG, LoadBIOSDefault P Core 10=" + defaultValue.ToString() + "\r\n";

@@ -111,14 +111,18 @@ namespace ConsoleCPUOC_Background
             // Derives clock as MaxClockSpeed times counter percent over 100; e.g. MaxClockSpeed
             // 2300 and counter 150 give 3450. With several processor objects, only the last one's
             // value is kept.
-            ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("SELECT *, Name FROM Win32_Processor");
-            foreach (ManagementObject Mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher("SELECT *, Name FROM Win32_Processor"))
+            using (ManagementObjectCollection processors = searcher.Get())
             {
-                double MaxClockSpeed = Convert.ToDouble(Mo["MaxClockSpeed"]);
-                double currentClockSpeed_Db = MaxClockSpeed * counter / 100;
-                // The cast truncates toward zero, and the value sent is 4 bytes to match the
-                // length given to WriteAppSettings.
-                cpu_Clock = (uint)Convert.ToDecimal(currentClockSpeed_Db);
+                foreach (ManagementObject Mo in processors)
+                {
+                    double MaxClockSpeed = Convert.ToDouble(Mo["MaxClockSpeed"]);
+                    double currentClockSpeed_Db = MaxClockSpeed * counter / 100;
+                    // The cast truncates toward zero, and the value sent is 4 bytes to match the
+                    // length given to WriteAppSettings.
+                    cpu_Clock = (uint)Convert.ToDecimal(currentClockSpeed_Db);
+                    Mo.Dispose();
+                }
             }
 
             // CPU Clock
@@ -180,7 +184,7 @@ namespace ConsoleCPUOC_Background
 
             // calculate average voltage
 
-            double result = (double)sum_Voltage / divisor_Voltage;
+            double result = divisor_Voltage == 0 ? 0 : (double)sum_Voltage / divisor_Voltage;
 
             byte[] core_Voltage = BitConverter.GetBytes(result);
 
@@ -254,10 +258,14 @@ namespace ConsoleCPUOC_Background
                 else if (temp_service.Status.Equals(ServiceControllerStatus.StopPending))
                 {
                     DebugLog.WriteDbgLog2Outlog("CPUOC_BG, XTU Service is StopPending");
-                    // Calling Start while the service is still stopping can throw
-                    // InvalidOperationException, and nothing here catches it.
-                    temp_service.Start();
-                    DebugLog.WriteDbgLog2Outlog("CPUOC_BG, Start XTU Service");
+                    // Start throws InvalidOperationException while the service is still stopping;
+                    // a later pass starts it once it has stopped.
+                    try
+                    {
+                        temp_service.Start();
+                        DebugLog.WriteDbgLog2Outlog("CPUOC_BG, Start XTU Service");
+                    }
+                    catch (InvalidOperationException) { }
                     Thread.Sleep(3000);
                 }
                 else

@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private const string FileName = "wmi.state";
         private readonly string query;
@@ -56,9 +56,11 @@ namespace System.Management
             }
             return new ManagementObjectCollection(found);
         }
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> items;
 
@@ -71,9 +73,11 @@ namespace System.Management
         {
             return items.GetEnumerator();
         }
+
+        public void Dispose() { }
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         internal readonly Dictionary<string, object> Properties = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
@@ -87,6 +91,8 @@ namespace System.Management
                 return value;
             }
         }
+
+        public void Dispose() { }
     }
 
     public class ManagementException : Exception

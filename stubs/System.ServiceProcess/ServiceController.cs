@@ -63,7 +63,7 @@ namespace System.ServiceProcess
 
         public void Start()
         {
-            if (Status == ServiceControllerStatus.Running)
+            if (Status != ServiceControllerStatus.Stopped)
                 throw new InvalidOperationException("An instance of the service is already running.");
             Write(ServiceControllerStatus.Running);
         }
