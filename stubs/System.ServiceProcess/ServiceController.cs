@@ -19,7 +19,7 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private const string FileName = "services.state";
         private ServiceControllerStatus? status;
@@ -74,6 +74,8 @@ namespace System.ServiceProcess
                 throw new InvalidOperationException("Cannot stop " + ServiceName + " service on computer '.'.");
             Write(ServiceControllerStatus.Stopped);
         }
+
+        public void Dispose() { }
 
         public static ServiceController[] GetServices()
         {

@@ -292,25 +292,29 @@ namespace CPUOC_Background.Model
             MyGarneliaMemory.Speed = 0;
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PhysicalMemory");
-                foreach (ManagementObject quear in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PhysicalMemory"))
+                using (ManagementObjectCollection modules = searcher.Get())
                 {
-                    if ((UInt16)quear["FormFactor"] == 12)
-                    { // SDIMM
-                        UInt64 capacity = (UInt64)quear["Capacity"];
-                        // Bytes to MB. For example, 17179869184 bytes gives 16384 MB.
-                        capacity /= (1024 * 1024); // B to MB
-                        totalPhysicalMemory += capacity;
-                        MyGarneliaMemory.Manufacturer = (String)quear["Manufacturer"];
-                        int Speed = Convert.ToInt32(quear["Speed"].ToString());
-                        // Keeps the highest speed seen. Equal values also overwrite, which changes
-                        // nothing.
-                        if (!(Speed < MyGarneliaMemory.Speed))
-                            MyGarneliaMemory.Speed = Speed;
+                    foreach (ManagementObject quear in modules)
+                    {
+                        if ((UInt16)quear["FormFactor"] == 12)
+                        { // SDIMM
+                            UInt64 capacity = (UInt64)quear["Capacity"];
+                            // Bytes to MB. For example, 17179869184 bytes gives 16384 MB.
+                            capacity /= (1024 * 1024); // B to MB
+                            totalPhysicalMemory += capacity;
+                            MyGarneliaMemory.Manufacturer = (String)quear["Manufacturer"];
+                            int Speed = Convert.ToInt32(quear["Speed"].ToString());
+                            // Keeps the highest speed seen. Equal values also overwrite, which changes
+                            // nothing.
+                            if (!(Speed < MyGarneliaMemory.Speed))
+                                MyGarneliaMemory.Speed = Speed;
+                        }
+                        // If Speed or ConfiguredClockSpeed is null, ToString throws. The catch below
+                        // then logs it and keeps the totals gathered so far.
+                        memory_speed_max = Convert.ToInt32(quear["ConfiguredClockSpeed"].ToString());
+                        quear.Dispose();
                     }
-                    // If Speed or ConfiguredClockSpeed is null, ToString throws. The catch below
-                    // then logs it and keeps the totals gathered so far.
-                    memory_speed_max = Convert.ToInt32(quear["ConfiguredClockSpeed"].ToString());
                 }
             }
             catch(Exception Ex)
@@ -1138,11 +1142,13 @@ namespace CPUOC_Background.Model
         private int GetCPU_Max_NonTurbo()
         {
             int MaxClockSpeed = 0;
-            PowerShell powerShell = PowerShell.Create();
-            powerShell.AddScript(@"(Get-CimInstance CIM_Processor).MaxClockSpeed");
-            foreach (var result in powerShell.Invoke())
+            using (PowerShell powerShell = PowerShell.Create())
             {
-                MaxClockSpeed = System.Convert.ToInt32(result.ToString());
+                powerShell.AddScript(@"(Get-CimInstance CIM_Processor).MaxClockSpeed");
+                foreach (var result in powerShell.Invoke())
+                {
+                    MaxClockSpeed = System.Convert.ToInt32(result.ToString());
+                }
             }
             return MaxClockSpeed;
         }
@@ -1457,7 +1463,7 @@ namespace CPUOC_Background.Model
 
         /// <summary>
         /// Returns whole-percent CPU utility, or 0 on the first call. Each call builds a new
-        /// counter, but samples are kept in fields across calls.
+        /// counter and disposes it, but samples are kept in fields across calls.
         /// </summary>
         public int GetCPUTotalUsage()
         {
@@ -1504,6 +1510,10 @@ namespace CPUOC_Background.Model
             catch
             {
                 throw;
+            }
+            finally
+            {
+                PC.Dispose();
             }
             return usage;
         }
@@ -1673,7 +1683,7 @@ namespace CPUOC_Background.Model
 
         /// <summary>
         /// Polls the service status every 100 ms and starts it when it is stopped. It returns true
-        /// once the status reads Running.
+        /// once the status reads Running, and false when it still does not after about 30 polls.
         /// </summary>
         public Boolean IsXTUServiceRunning()
         {
@@ -1681,21 +1691,23 @@ namespace CPUOC_Background.Model
             Boolean Flag = false;
             do
             {
-                ServiceController cpuocService = new ServiceController();
-                cpuocService.ServiceName = "XTU3SERVICE";
-                if (cpuocService.Status == ServiceControllerStatus.Running)
+                using (ServiceController cpuocService = new ServiceController())
                 {
-                    Flag = true;
-                    DebugLog.WriteDbgLog2Outlog("CPUOC3.0, XTU Service is RUNNING.");
-                    return true;
-                }
-                else if (cpuocService.Status == ServiceControllerStatus.Stopped)
-                {
-                    cpuocService.Start();
+                    cpuocService.ServiceName = "XTU3SERVICE";
+                    if (cpuocService.Status == ServiceControllerStatus.Running)
+                    {
+                        Flag = true;
+                        DebugLog.WriteDbgLog2Outlog("CPUOC3.0, XTU Service is RUNNING.");
+                        return true;
+                    }
+                    else if (cpuocService.Status == ServiceControllerStatus.Stopped)
+                    {
+                        cpuocService.Start();
+                    }
                 }
                 Thread.Sleep(100);
             }
-            while (StartCount >= 30 || Flag == false);
+            while (StartCount++ < 30 && Flag == false);
 
             DebugLog.WriteDbgLog2Outlog("CPUOC3.0, XTU Service not running");
             return false;

@@ -115,7 +115,7 @@ namespace CPUOC_Background.Model
         public int PL2_Default_From_XTU;
         public bool CPU_VR_Auto_Default_From_XTU = false;
         public int CPU_VR_Default_From_XTU;
-        public int Voltage_Override_Default_From_XTU;
+        public float Voltage_Override_Default_From_XTU;
 
         public int Default_PL1;                         //處理後的CPU预设值Ｌ１
         public float Default_PLTime;                    //處理後的CPU预设值PL時間
@@ -219,6 +219,7 @@ namespace CPUOC_Background.Model
 
         public PerformanceCounter InitialiseCPUCounter()
         {
+            cpuCounter?.Dispose();
             cpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total", true);
             return cpuCounter;
         }
@@ -236,21 +237,24 @@ namespace CPUOC_Background.Model
 
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PhysicalMemory");
-                foreach (ManagementObject mo in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PhysicalMemory"))
+                using (ManagementObjectCollection modules = searcher.Get())
                 {
-                    if ((UInt16)mo["FormFactor"] == 12) // 記憶體插槽形狀SODIMM; 9= RIMM; 8 = DIMM;
+                    foreach (ManagementObject mo in modules)
                     {
-                        ulong cap = (ulong)mo["Capacity"];
-                        cap /= 1048576;
-                        totalSize += cap;
+                        if ((UInt16)mo["FormFactor"] == 12) // 記憶體插槽形狀SODIMM; 9= RIMM; 8 = DIMM;
+                        {
+                            ulong cap = (ulong)mo["Capacity"];
+                            cap /= 1048576;
+                            totalSize += cap;
 
-                        MyGarneliaMemory.Manufacturer = (string)mo["Manufacturer"];
-                        int tmp = Convert.ToInt32(mo["Speed"].ToString());  //記憶體的Speed數值有機大機小，取最大者來用
-                        if (!(tmp < MyGarneliaMemory.Speed))
-                            MyGarneliaMemory.Speed = tmp;
+                            MyGarneliaMemory.Manufacturer = (string)mo["Manufacturer"];
+                            int tmp = Convert.ToInt32(mo["Speed"].ToString());  //記憶體的Speed數值有機大機小，取最大者來用
+                            if (!(tmp < MyGarneliaMemory.Speed))
+                                MyGarneliaMemory.Speed = tmp;
+                        }
+                        mo.Dispose();
                     }
-
                 }
             }
             catch (Exception excption)
@@ -558,7 +562,7 @@ namespace CPUOC_Background.Model
                 }
                 else
                 {
-                    Voltage_Override_Default_From_XTU = (int)xtuvalue;
+                    Voltage_Override_Default_From_XTU = (float)xtuvalue;
                 }
             }
             else
@@ -880,14 +884,16 @@ namespace CPUOC_Background.Model
         int GetCPU_Max_NonTurbo()
         {
             int value = 0;
-            PowerShell ps = PowerShell.Create();
-            ps.AddScript("(Get-CimInstance CIM_Processor).MaxClockSpeed");
-            // Only the last returned value is kept, so with several processors the last one wins.
-            // With no result, 0 is returned.
-            foreach (PSObject result in ps.Invoke())
+            using (PowerShell ps = PowerShell.Create())
             {
-                value = Convert.ToInt32(result.ToString());
+                ps.AddScript("(Get-CimInstance CIM_Processor).MaxClockSpeed");
+                // Only the last returned value is kept, so with several processors the last one wins.
+                // With no result, 0 is returned.
+                foreach (PSObject result in ps.Invoke())
+                {
+                    value = Convert.ToInt32(result.ToString());
 
+                }
             }
             return value;
         }
@@ -961,6 +967,7 @@ namespace CPUOC_Background.Model
                     Current_CPU_VR_Auto = false;
                 Current_CPU_VR = DCHU.GetCPUVRCurrentValue();
                 Current_Voltage_Offset = DCHU.GetCPUVoltageOffset();
+                Current_Voltage_Override = DCHU.GetP1OverrideVoltageValue();
                 Current_Voltage_GT = DCHU.GetGraphicsVoltage();
                 GetCurrentRatioFromInsydeBuffer();
             }
@@ -1165,21 +1172,23 @@ namespace CPUOC_Background.Model
             bool counting = false;
             do
             {
-                ServiceController svrController = new ServiceController();
-                svrController.ServiceName = "XTU3SERVICE";
-                // Reading Status throws InvalidOperationException if the service does not exist,
-                // so IsXTUServiceExist should be checked first.
-                if (svrController.Status == ServiceControllerStatus.Running)
+                using (ServiceController svrController = new ServiceController())
                 {
-                    counting = true;
-                    DebugLog.WriteDbgLog2Inlog($"CPUOC_BG, XTU Service is RUNNING.");
-                    return true;
-                }
-                else
-                {
-                    if (svrController.Status == ServiceControllerStatus.Stopped)
+                    svrController.ServiceName = "XTU3SERVICE";
+                    // Reading Status throws InvalidOperationException if the service does not exist,
+                    // so IsXTUServiceExist should be checked first.
+                    if (svrController.Status == ServiceControllerStatus.Running)
                     {
-                        svrController.Start();
+                        counting = true;
+                        DebugLog.WriteDbgLog2Inlog($"CPUOC_BG, XTU Service is RUNNING.");
+                        return true;
+                    }
+                    else
+                    {
+                        if (svrController.Status == ServiceControllerStatus.Stopped)
+                        {
+                            svrController.Start();
+                        }
                     }
                 }
                 Thread.Sleep(100);
