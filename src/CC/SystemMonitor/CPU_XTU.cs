@@ -257,7 +257,7 @@ namespace CC.SystemMonitor
             public bool CPU_VR_Auto_Default_From_XTU ;
             public int CPU_VR_Default_From_XTU ;
             public int Voltage_Mode_From_XTU ;
-            public int Voltage_Override_Default_From_XTU ;
+            public float Voltage_Override_Default_From_XTU ;
             public List<CoreRatioInfo> CoreRatioInfos_From_XTU ;
         }
 
@@ -709,10 +709,12 @@ namespace CC.SystemMonitor
             {
                 dbugInfo += "CPUOC, Loaded_xtu, x.Id == 1 && x.Id == 15 == null \r\n";
             }
-            // A zero reference is stored as 100. The local reference is fixed separately below, so
-            // Turbo_min from control 0x00 still uses the unfixed value.
+            // A zero reference is stored as 100, and the local reference is fixed the same way, so
+            // Turbo_min and Turbo_max both use it.
             if (m_static_Data.Reference == 0)
                 m_static_Data.Reference = 100;
+            if (reference == 0)
+                reference = 100;
 
             // With control 0x00 present, Turbo_min is reference × multiplier. Example: 100 × 28 =
             // 2800. Otherwise the MHz value is truncated to hundreds. Example: 2904 becomes 2900.
@@ -726,8 +728,6 @@ namespace CC.SystemMonitor
             }
             dbugInfo += "CPUOC, Loaded_xtu, ocInfo.Turbo_min=" + m_static_Data.Turbo_min.ToString() + "\r\n";
 
-            if (reference == 0)
-                reference = 100;
             // Example: reference 100 and core 1 ratio 47 give 4700.
             m_static_Data.Turbo_max = (int)Math.Round(reference * Core1CurrentRatio);
             dbugInfo += "CPUOC, Loaded_xtu, ocInfo.Turbo_max=" + m_static_Data.Turbo_max.ToString() + "\r\n";
@@ -841,8 +841,7 @@ namespace CC.SystemMonitor
                 value = TuningControls.Find(x => x.Id == 0x02).ActiveValue;
                 Default = TuningControls.Find(x => x.Id == 0x02).DefaultValue;
 
-                // The mode is always set to 1. The override default takes the active value
-                // truncated to int, so a fractional voltage such as 1.2 is stored as 1.
+                // The mode is always set to 1. The override default takes the active value.
                 ocInfo.Voltage_Mode_From_XTU = 1;
                 if (value == 0)
                 {
@@ -850,7 +849,7 @@ namespace CC.SystemMonitor
                 }
                 else
                 {
-                    ocInfo.Voltage_Override_Default_From_XTU = (int)value;
+                    ocInfo.Voltage_Override_Default_From_XTU = (float)value;
                 }
             }
             else
@@ -1239,11 +1238,13 @@ namespace CC.SystemMonitor
         {
             int CPU_NonTurbo = 0;
 
-            PowerShell ps = PowerShell.Create();
-            ps.AddScript("(Get-CimInstance CIM_Processor).MaxClockSpeed");
-            foreach (PSObject X in ps.Invoke())
+            using (PowerShell ps = PowerShell.Create())
             {
-                CPU_NonTurbo =Convert.ToInt32(X.ToString());
+                ps.AddScript("(Get-CimInstance CIM_Processor).MaxClockSpeed");
+                foreach (PSObject X in ps.Invoke())
+                {
+                    CPU_NonTurbo =Convert.ToInt32(X.ToString());
+                }
             }
 
             return CPU_NonTurbo;
@@ -1454,21 +1455,25 @@ namespace CC.SystemMonitor
 
             try
             {
-                ManagementObjectSearcher wmiData =
-                    new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PhysicalMemory");
-                foreach (ManagementObject data in wmiData.Get())
+                using (ManagementObjectSearcher wmiData =
+                    new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PhysicalMemory"))
+                using (ManagementObjectCollection modules = wmiData.Get())
                 {
-                    if ((UInt16)data["FormFactor"] == 12)
+                    foreach (ManagementObject data in modules)
                     {
-                        ulong pcSize = (ulong)data["Capacity"];
-                        // Convert size to MB 
-                        pcSize /= 1048576;
-                        mCapacity += pcSize;
-                        MyGarneliaMemory.Manufacturer = (string)data["Manufacturer"];
+                        if ((UInt16)data["FormFactor"] == 12)
+                        {
+                            ulong pcSize = (ulong)data["Capacity"];
+                            // Convert size to MB 
+                            pcSize /= 1048576;
+                            mCapacity += pcSize;
+                            MyGarneliaMemory.Manufacturer = (string)data["Manufacturer"];
 
-                        int mSpeed = Convert.ToInt32(data["Speed"].ToString());
-                        if (mSpeed >= MyGarneliaMemory.Speed)
-                            MyGarneliaMemory.Speed = mSpeed;
+                            int mSpeed = Convert.ToInt32(data["Speed"].ToString());
+                            if (mSpeed >= MyGarneliaMemory.Speed)
+                                MyGarneliaMemory.Speed = mSpeed;
+                        }
+                        data.Dispose();
                     }
                 }
             }
