@@ -137,7 +137,7 @@ namespace ConsoleCPUOC_Background
 		}
 		public static int GetDCHU_Data(int command, ref int data)
 		{
-			int ret = GetDCHU_Data_Integer(Convert.ToInt32(command), ref data);
+			int ret = GetDCHU_Data_Integer(command, ref data);
 
 			return ret;
 		}
@@ -274,142 +274,142 @@ namespace ConsoleCPUOC_Background
 			byte[] buffer = new byte[4];
 			switch (id)
 			{
-				case (int)SetCOREVOLTOFFSET1:
+				case SetCOREVOLTOFFSET1:
 					{
 						ReadAppSettings(9, 0, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET2:
+				case SetCOREVOLTOFFSET2:
 					{
 						ReadAppSettings(9, 4, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET3:
+				case SetCOREVOLTOFFSET3:
 					{
 						ReadAppSettings(9, 8, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET4:
+				case SetCOREVOLTOFFSET4:
 					{
 
 						ReadAppSettings(9, 12, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET5:
+				case SetCOREVOLTOFFSET5:
 					{
 						ReadAppSettings(9, 16, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET6:
+				case SetCOREVOLTOFFSET6:
 					{
 						ReadAppSettings(9, 20, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET7:
+				case SetCOREVOLTOFFSET7:
 					{
 						ReadAppSettings(9, 24, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET8:
+				case SetCOREVOLTOFFSET8:
 					{
 						ReadAppSettings(9, 28, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET9:
+				case SetCOREVOLTOFFSET9:
 					{
 						ReadAppSettings(9, 32, 4, ref buffer[0]);
 						break;
 					}
-				case (int)SetCOREVOLTOFFSET10:
+				case SetCOREVOLTOFFSET10:
 					{
 						ReadAppSettings(9, 36, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_VCore:
+				case OVERRIDE_VOLTAGE_AC_VCore:
 					{
 
 						ReadAppSettings(9, 40, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_VCCIO:
+				case OVERRIDE_VOLTAGE_AC_VCCIO:
 					{
 
 						ReadAppSettings(9, 44, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_VCCSA:
+				case OVERRIDE_VOLTAGE_AC_VCCSA:
 					{
 						ReadAppSettings(9, 48, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_VOLTAGE_UNCORE:
+				case OVERRIDE_VOLTAGE_AC_VOLTAGE_UNCORE:
 					{
 
 						ReadAppSettings(9, 52, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_GT_UNSLICE:
+				case OVERRIDE_VOLTAGE_AC_GT_UNSLICE:
 					{
 						ReadAppSettings(9, 56, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_GT_PSLICE:
+				case OVERRIDE_VOLTAGE_AC_GT_PSLICE:
 					{
 						ReadAppSettings(9, 60, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Ring:
+				case OVERRIDE_VOLTAGE_AC_Ring:
 					{
 						ReadAppSettings(9, 64, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_VNN:
+				case OVERRIDE_VOLTAGE_AC_VNN:
 					{
 						ReadAppSettings(9, 68, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Display:
+				case OVERRIDE_VOLTAGE_AC_Display:
 					{
 
 						ReadAppSettings(9, 72, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Slice_1:
+				case OVERRIDE_VOLTAGE_AC_Slice_1:
 					{
 
 						ReadAppSettings(9, 76, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Slice_2:
+				case OVERRIDE_VOLTAGE_AC_Slice_2:
 					{
 
 						ReadAppSettings(9, 80, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Slice_3:
+				case OVERRIDE_VOLTAGE_AC_Slice_3:
 					{
 
 						ReadAppSettings(9, 84, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Slice_4:
+				case OVERRIDE_VOLTAGE_AC_Slice_4:
 					{
 
 						ReadAppSettings(9, 88, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Slice_5:
+				case OVERRIDE_VOLTAGE_AC_Slice_5:
 					{
 
 						ReadAppSettings(9, 92, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Slice_6:
+				case OVERRIDE_VOLTAGE_AC_Slice_6:
 					{
 						ReadAppSettings(9, 96, 4, ref buffer[0]);
 						break;
 					}
-				case (int)OVERRIDE_VOLTAGE_AC_Slice_7:
+				case OVERRIDE_VOLTAGE_AC_Slice_7:
 					{
 						ReadAppSettings(9, 100, 4, ref buffer[0]);
 						break;
@@ -572,44 +572,44 @@ namespace ConsoleCPUOC_Background
 			byte[] buffer = new byte[4];
 			switch (id)
 			{
-				case (int)SetCPURATIO0:
+				case SetCPURATIO0:
 					{
 						ReadAppSettings(6, 53, 1, ref buffer[0]);
 						break;
 					}
-				case (int)SetCPURATIO1:
+				case SetCPURATIO1:
 					{
 						ReadAppSettings(6, 54, 1, ref buffer[0]);
 						break;
 					}
-				case (int)SetCPURATIO2:
+				case SetCPURATIO2:
 					{
 						ReadAppSettings(6, 55, 1, ref buffer[0]);
 						break;
 					}
-				case (int)SetCPURATIO3:
+				case SetCPURATIO3:
 					{
 						ReadAppSettings(6, 56, 1, ref buffer[0]);
 						break;
 					}
-				case (int)SetCPURATIO4:
+				case SetCPURATIO4:
 					{
 
 						ReadAppSettings(6, 57, 1, ref buffer[0]);
 						break;
 					}
-				case (int)SetCPURATIO5:
+				case SetCPURATIO5:
 					{
 						ReadAppSettings(6, 58, 1, ref buffer[0]);
 						break;
 					}
-				case (int)SetCPURATIO6:
+				case SetCPURATIO6:
 					{
 
 						ReadAppSettings(6, 59, 1, ref buffer[0]);
 						break;
 					}
-				case (int)SetCPURATIO7:
+				case SetCPURATIO7:
 					{
 
 						ReadAppSettings(6, 60, 1, ref buffer[0]);
@@ -743,43 +743,43 @@ namespace ConsoleCPUOC_Background
 			byte[] RatioCPU = BitConverter.GetBytes(ratio);
 			switch (id)
 			{
-				case (int)SetCPURATIO0:
+				case SetCPURATIO0:
 					{
 						WriteAppSettings(6, 53, 1, ref RatioCPU[0]);
 						break;
 					}
-				case (int)SetCPURATIO1:
+				case SetCPURATIO1:
 					{
 						WriteAppSettings(6, 54, 1, ref RatioCPU[0]);
 						break;
 					}
-				case (int)SetCPURATIO2:
+				case SetCPURATIO2:
 					{
 						WriteAppSettings(6, 55, 1, ref RatioCPU[0]);
 						break;
 					}
-				case (int)SetCPURATIO3:
+				case SetCPURATIO3:
 					{
 						WriteAppSettings(6, 56, 1, ref RatioCPU[0]);
 						break;
 					}
-				case (int)SetCPURATIO4:
+				case SetCPURATIO4:
 					{
 						WriteAppSettings(6, 57, 1, ref RatioCPU[0]);
 						break;
 					}
-				case (int)SetCPURATIO5:
+				case SetCPURATIO5:
 					{
 						WriteAppSettings(6, 58, 1, ref RatioCPU[0]);
 						break;
 					}
-				case (int)SetCPURATIO6:
+				case SetCPURATIO6:
 					{
 
 						WriteAppSettings(6, 59, 1, ref RatioCPU[0]);
 						break;
 					}
-				case (int)SetCPURATIO7:
+				case SetCPURATIO7:
 					{
 						WriteAppSettings(6, 60, 1, ref RatioCPU[0]);
 						break;

@@ -350,7 +350,7 @@ namespace ConsoleCPUOC_Background
                 // Each override is set to zero, and the value stored in the table is never used.
                 // Unlike the offsets, no DoubleCheck follows, so a failed write shows up only in
                 // isError, and isError is overwritten by the next call.
-                GlobalOCModel.Write_XTU(id_1, (decimal)0, out isError);
+                GlobalOCModel.Write_XTU(id_1, 0, out isError);
                 msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU CPU voltage " + id_1 + ", \r\n";
             }
             // The offset table's values are the defaults checked after the zero write. Its keys
@@ -365,7 +365,7 @@ namespace ConsoleCPUOC_Background
                 tuningValue2 = GlobalOCModel.TuningControls.Find(x => x.Id == id).ActiveValue;
                 // Zero is written first and DoubleCheck then gets the stored default. When that
                 // default is not zero, DoubleCheck is the step that sets the final value.
-                GlobalOCModel.Write_XTU(id, (decimal)0, out isError);
+                GlobalOCModel.Write_XTU(id, 0, out isError);
                 // The 100 ms pause gives the write time to take effect before DoubleCheck reads
                 // the control back. Without it, the check could compare against a value that is
                 // still stale.

@@ -17,7 +17,7 @@ internal partial class Program
         DCHU.ReadAppSettings(6, 252, 1, ref b[0]);
         // The offset is one unsigned byte, so it is always 0 to 255 and can only raise each core's
         // ratio above its default, never lower it. The same offset is added to every core.
-        int setRatioDefaultOffset = (int)b[0];
+        int setRatioDefaultOffset = b[0];
         decimal ratioOffset = 0.0m;
         decimal defaultValue = 0.0m;
         // The log is gathered here and written once, at the end of the method, with one line per
@@ -30,12 +30,12 @@ internal partial class Program
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 29).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 29).DefaultValue;
             // DoubleCheck and SetCoreRatio both get the tuning control's Id (29 here).
-            DoubleCheck(29, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
+            DoubleCheck(29, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             // The cast to int drops any fraction of the target, while DoubleCheck above and the
             // log below get the full decimal. For example, a default of 28.5 plus an offset of 2
             // sends 30 to the core, but 30.5 is checked and logged.
-            DCHU.SetCoreRatio(29, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 1=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DCHU.SetCoreRatio(29, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 1=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -47,9 +47,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 30).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 30).DefaultValue;
-            DoubleCheck(30, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(30, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 2=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(30, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(30, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 2=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -61,9 +61,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 31).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 31).DefaultValue;
-            DoubleCheck(31, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(31, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 3=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(31, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(31, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 3=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -75,9 +75,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 32).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 32).DefaultValue;
-            DoubleCheck(32, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(32, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 4=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(32, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(32, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 4=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -89,9 +89,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 42).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 42).DefaultValue;
-            DoubleCheck(42, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(42, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 5=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(42, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(42, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 5=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -103,9 +103,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 43).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 43).DefaultValue;
-            DoubleCheck(43, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(43, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 6=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(43, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(43, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 6=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -117,9 +117,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 96).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 96).DefaultValue;
-            DoubleCheck(96, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(96, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 7=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(96, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(96, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 7=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -131,9 +131,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 97).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 97).DefaultValue;
-            DoubleCheck(97, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(97, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 8=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(97, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(97, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 8=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -145,9 +145,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 107).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 107).DefaultValue;
-            DoubleCheck(107, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(107, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 9=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(107, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(107, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 9=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {
@@ -159,9 +159,9 @@ internal partial class Program
         {
             ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 108).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 108).DefaultValue;
-            DoubleCheck(108, defaultValue + (decimal)setRatioDefaultOffset, GlobalOCModel);
-            DCHU.SetCoreRatio(108, (int)(defaultValue + (decimal)setRatioDefaultOffset));
-            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 10=" + (defaultValue + (decimal)setRatioDefaultOffset).ToString() + "\r\n";
+            DoubleCheck(108, defaultValue + setRatioDefaultOffset, GlobalOCModel);
+            DCHU.SetCoreRatio(108, (int)(defaultValue + setRatioDefaultOffset));
+            outlog += "CPUOC_BG, SetRatioDefaultOffset P Core 10=" + (defaultValue + setRatioDefaultOffset).ToString() + "\r\n";
         }
         else
         {

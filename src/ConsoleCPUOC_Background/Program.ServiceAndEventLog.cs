@@ -16,7 +16,7 @@ namespace ConsoleCPUOC_Background
     {
         static void SetPlatformCompatibilityCheck(bool checkResult)
         {
-            byte[] _platformCompatibilityCheck = new byte[1] { (byte)0 };
+            byte[] _platformCompatibilityCheck = new byte[1] { 0 };
             if (checkResult)
                 _platformCompatibilityCheck[0] = 0;
             else
@@ -25,7 +25,7 @@ namespace ConsoleCPUOC_Background
         }
         static void SetLockForWaitingCC30_BG(bool _isLock)
         {
-            byte[] _lockR5 = new byte[1] { (byte)0 };
+            byte[] _lockR5 = new byte[1] { 0 };
             if (_isLock)
                 _lockR5[0] = 0;
             else

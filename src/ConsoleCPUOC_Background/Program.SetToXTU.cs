@@ -30,7 +30,7 @@ namespace ConsoleCPUOC_Background {
                 // The default is written first and the saved value 100 ms later, so the control
                 // always passes through its default before settling on the saved value. The same
                 // pattern is used for the time window, power limit 2 and manual VR current.
-                GlobalOCModel.Write_XTU(48, (decimal)GlobalOCModel.Default_PL1, out bRestartRequired);
+                GlobalOCModel.Write_XTU(48, GlobalOCModel.Default_PL1, out bRestartRequired);
                 System.Threading.Thread.Sleep(100);
                 GlobalOCModel.Write_XTU(48, temp_xtusetvalue, out bRestartRequired);
                 str = str + "CPUOC_BG, SetXTU PL1=" + temp_xtusetvalue.ToString() + ", default_value=" + temp_xtudefaultvalue.ToString() + "\r\n";
@@ -58,7 +58,7 @@ namespace ConsoleCPUOC_Background {
                 temp_xtusetvalue = Convert.ToDecimal(DCHU.GetPowerLimit2CurrentValue());
                 // Same default-then-saved sequence as power limit 1, using the stored power limit
                 // 2 default.
-                GlobalOCModel.Write_XTU(47, (decimal)GlobalOCModel.Default_PL2, out bRestartRequired);
+                GlobalOCModel.Write_XTU(47, GlobalOCModel.Default_PL2, out bRestartRequired);
                 System.Threading.Thread.Sleep(100);
                 GlobalOCModel.Write_XTU(47, temp_xtusetvalue, out bRestartRequired);
                 str = str + "CPUOC_BG, SetXTU PL2=" + temp_xtusetvalue.ToString() + ", default_value=" + temp_xtudefaultvalue.ToString() + "\r\n";
@@ -448,7 +448,7 @@ namespace ConsoleCPUOC_Background {
                     // For example, P1 = 1.2 and svalue = 50 give 1.2 - 0.050 = 1.15. A negative
                     // svalue raises the core above P1. Converting the float back to decimal keeps
                     // about 7 significant digits.
-                    temp_xtusetvalue = Convert.ToDecimal(auxValue - (float)((double)svalue / 1000.0));
+                    temp_xtusetvalue = Convert.ToDecimal(auxValue - (float)(svalue / 1000.0));
                     DoubleCheck(_id, temp_xtusetvalue, GlobalOCModel);
                     str = str + "CPUOC_BG, SetXTU Override Voltage Value=" + temp_xtusetvalue.ToString() + ", id= " + _id.ToString() + "\r\n";
                 }
@@ -456,10 +456,10 @@ namespace ConsoleCPUOC_Background {
                 // copied into temp_xtudefaultvalue but is not passed to DoubleCheck.
                 foreach (KeyValuePair<decimal, decimal> pair in GlobalOCModel.Default_Core_Voltage_Offset) {
                     uint _id = (uint)pair.Key;
-                    temp_xtudefaultvalue = (decimal)pair.Value;
+                    temp_xtudefaultvalue = pair.Value;
                     _oldValue = GlobalOCModel.TuningControls.Find(x => x.Id == _id).ActiveValue;
                     // Offsets are saved in thousandths. For example, -50 becomes -0.05.
-                    temp_xtusetvalue = Convert.ToDecimal((double)DCHU.GetCoreVoltageOffset((int)_id) / 1000.0);
+                    temp_xtusetvalue = Convert.ToDecimal(DCHU.GetCoreVoltageOffset((int)_id) / 1000.0);
                     DoubleCheck(_id, temp_xtusetvalue, GlobalOCModel);
                     str = str + "CPUOC_BG, SetXTU CPU voltage offset id=" + _id.ToString() + ", saved_value=" + temp_xtusetvalue.ToString() + "\r\n";
                 }

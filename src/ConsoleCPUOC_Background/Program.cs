@@ -319,7 +319,7 @@ namespace ConsoleCPUOC_Background
                     // Casting to uint would wrap a negative value into a large positive number,
                     // and this wrapped value is what gets logged.
                     uint value3 = (uint)item.Value;
-                    bTemp3 = BitConverter.GetBytes((uint)item.Value);
+                    bTemp3 = BitConverter.GetBytes(value3);
                     switch (item.Key)
                     {
                         case 29:
@@ -614,7 +614,7 @@ namespace ConsoleCPUOC_Background
                 foreach (var item in m.Current_Ratio)
                 {
                     uint value6 = (uint)item.Value;
-                    bTemp = BitConverter.GetBytes((uint)item.Value);
+                    bTemp = BitConverter.GetBytes(value6);
                     switch (item.Key)
                     {
                         case 29:

@@ -1401,37 +1401,27 @@ namespace CC.SystemMonitor
 
                 // A zero ratio byte means no firmware default; Read_Default_Value_FromXTU then
                 // keeps the XTU default for that core.
-                v32bg = (UInt32)info[208];
-                ocInfo.default_Ratio1_From_WMI18 = v32bg;
+                ocInfo.default_Ratio1_From_WMI18 = info[208];
 
-                v32bg = (UInt32)info[209];
-                ocInfo.default_Ratio2_From_WMI18 = v32bg;
+                ocInfo.default_Ratio2_From_WMI18 = info[209];
 
-                v32bg = (UInt32)info[210];
-                ocInfo.default_Ratio3_From_WMI18 = v32bg;
+                ocInfo.default_Ratio3_From_WMI18 = info[210];
 
-                v32bg = (UInt32)info[211];
-                ocInfo.default_Ratio4_From_WMI18 = v32bg;
+                ocInfo.default_Ratio4_From_WMI18 = info[211];
 
                 // Byte 212 is skipped: ratios 1 to 4 come from bytes 208..211 and ratios 5 to 10
                 // from bytes 213..218.
-                v32bg = (UInt32)info[213];
-                ocInfo.default_Ratio5_From_WMI18 = v32bg;
+                ocInfo.default_Ratio5_From_WMI18 = info[213];
 
-                v32bg = (UInt32)info[214];
-                ocInfo.default_Ratio6_From_WMI18 = v32bg;
+                ocInfo.default_Ratio6_From_WMI18 = info[214];
 
-                v32bg = (UInt32)info[215];
-                ocInfo.default_Ratio7_From_WMI18 = v32bg;
+                ocInfo.default_Ratio7_From_WMI18 = info[215];
 
-                v32bg = (UInt32)info[216];
-                ocInfo.default_Ratio8_From_WMI18 = v32bg;
+                ocInfo.default_Ratio8_From_WMI18 = info[216];
 
-                v32bg = (UInt32)info[217];
-                ocInfo.default_Ratio9_From_WMI18 = v32bg;
+                ocInfo.default_Ratio9_From_WMI18 = info[217];
 
-                v32bg = (UInt32)info[218];
-                ocInfo.default_Ratio10_From_WMI18 = v32bg;
+                ocInfo.default_Ratio10_From_WMI18 = info[218];
 
                 DebugLog.WriteDbgLog2Inlog(dbugInfo);
             }

@@ -452,26 +452,16 @@ namespace CPUOC_Background.Model
                 // One ratio per byte, from 208 to 211 and then 213 to 218. Byte 212 is not read.
                 // Zero means no firmware value, so Read_Value_FromXTU falls back to the SDK
                 // default.
-                Temp = (UInt32)data[208];
-                default_Ratio1_From_WMI18 = Temp;
-                Temp = (UInt32)data[209];
-                default_Ratio2_From_WMI18 = Temp;
-                Temp = (UInt32)data[210];
-                default_Ratio3_From_WMI18 = Temp;
-                Temp = (UInt32)data[211];
-                default_Ratio4_From_WMI18 = Temp;
-                Temp = (UInt32)data[213];
-                default_Ratio5_From_WMI18 = Temp;
-                Temp = (UInt32)data[214];
-                default_Ratio6_From_WMI18 = Temp;
-                Temp = (UInt32)data[215];
-                default_Ratio7_From_WMI18 = Temp;
-                Temp = (UInt32)data[216];
-                default_Ratio8_From_WMI18 = Temp;
-                Temp = (UInt32)data[217];
-                default_Ratio9_From_WMI18 = Temp;
-                Temp = (UInt32)data[218];
-                default_Ratio10_From_WMI18 = Temp;
+                default_Ratio1_From_WMI18 = data[208];
+                default_Ratio2_From_WMI18 = data[209];
+                default_Ratio3_From_WMI18 = data[210];
+                default_Ratio4_From_WMI18 = data[211];
+                default_Ratio5_From_WMI18 = data[213];
+                default_Ratio6_From_WMI18 = data[214];
+                default_Ratio7_From_WMI18 = data[215];
+                default_Ratio8_From_WMI18 = data[216];
+                default_Ratio9_From_WMI18 = data[217];
+                default_Ratio10_From_WMI18 = data[218];
             }
             catch (IOException Ex)
             {
@@ -616,7 +606,7 @@ namespace CPUOC_Background.Model
                     DefaultValue = TuningControls.Find(x => x.Id == Id).DefaultValue;
                     if (Id == 0x8C)
                     {
-                        P1_Voltage_Override_Default_From_XTU = (float)(float)DefaultValue;
+                        P1_Voltage_Override_Default_From_XTU = (float)DefaultValue;
                         cpu_v = DefaultValue;
                     }
                     else { 

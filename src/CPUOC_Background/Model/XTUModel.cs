@@ -397,36 +397,26 @@ namespace CPUOC_Background.Model
                 // cast to int, which gives -1.
                 if (VR_Default_From_WMI18 == UInt32.MaxValue) Default_VRAuto_From_WMI18 = true;
 
-                hx = WMI_Buffer[0xD0];
-                default_Ratio1_From_WMI18 = hx;
+                default_Ratio1_From_WMI18 = WMI_Buffer[0xD0];
 
-                hx = WMI_Buffer[0xD1];
-                default_Ratio2_From_WMI18 = hx;
+                default_Ratio2_From_WMI18 = WMI_Buffer[0xD1];
 
-                hx = WMI_Buffer[0xD2];
-                default_Ratio3_From_WMI18 = hx;
+                default_Ratio3_From_WMI18 = WMI_Buffer[0xD2];
 
-                hx = WMI_Buffer[0xD3];
-                default_Ratio4_From_WMI18 = hx;
+                default_Ratio4_From_WMI18 = WMI_Buffer[0xD3];
 
                 // The ratio bytes skip 0xD4. Ratios 5 to 10 are read from 0xD5 to 0xDA.
-                hx = WMI_Buffer[0xD5];
-                default_Ratio5_From_WMI18 = hx;
+                default_Ratio5_From_WMI18 = WMI_Buffer[0xD5];
 
-                hx = WMI_Buffer[0xD6];
-                default_Ratio6_From_WMI18 = hx;
+                default_Ratio6_From_WMI18 = WMI_Buffer[0xD6];
 
-                hx = WMI_Buffer[0xD7];
-                default_Ratio7_From_WMI18 = hx;
+                default_Ratio7_From_WMI18 = WMI_Buffer[0xD7];
 
-                hx = WMI_Buffer[0xD8];
-                default_Ratio8_From_WMI18 = hx;
+                default_Ratio8_From_WMI18 = WMI_Buffer[0xD8];
 
-                hx = WMI_Buffer[0xD9];
-                default_Ratio9_From_WMI18 = hx;
+                default_Ratio9_From_WMI18 = WMI_Buffer[0xD9];
 
-                hx = WMI_Buffer[0xDA];
-                default_Ratio10_From_WMI18 = hx;
+                default_Ratio10_From_WMI18 = WMI_Buffer[0xDA];
 
             }
             catch (System.IO.IOException e)
