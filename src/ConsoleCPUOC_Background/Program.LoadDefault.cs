@@ -155,7 +155,7 @@ namespace ConsoleCPUOC_Background
                 #region core graphics voltage
                 // The graphics voltage is restored only when _CustomId is 1. It also needs both
                 // control 83 and control 100 to be present.
-                if(_CustomId == 1)
+                if(_CustomId == (int)DCHUModel.Customer.Jalrevan5)
                 {
                     if (GlobalOCModel.TuningControls.Find(x => x.Id == 83u) != null
                         && GlobalOCModel.TuningControls.Find(x => x.Id == 100u) != null)

@@ -116,7 +116,7 @@ namespace ConsoleCPUOC_Background
             #region CPU Graphics Core and Graphics Media
             // Graphics voltages are reset only when _CustomId is 1. For any other value, this
             // section is skipped without a log line.
-            if (_CustomId == 1)
+            if (_CustomId == (int)DCHUModel.Customer.Jalrevan5)
             {
                 // Both 81 and 83 must exist. If either one is missing, neither is reset.
                 if ((GlobalOCModel.TuningControls.Find(x => x.Id == 83) != null) && (GlobalOCModel.TuningControls.Find(x => x.Id == 81) != null))

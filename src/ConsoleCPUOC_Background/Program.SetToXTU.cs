@@ -1,3 +1,4 @@
+using CPUOC_Background.Model;
 using Intel.Overclocking.SDK.Tuning;
 using System;
 using System.Collections.Generic;
@@ -466,7 +467,7 @@ namespace ConsoleCPUOC_Background {
 
                 // Graphics voltage is restored only for _CustomId 1, and only when both control 83
                 // and control 100 are present.
-                if (_CustomId == 1) {
+                if (_CustomId == (int)DCHUModel.Customer.Jalrevan5) {
                     if (GlobalOCModel.TuningControls.Find(x => x.Id == 83) != null && GlobalOCModel.TuningControls.Find(x => x.Id == 100) != null) {
                         // Control 81 is set to 0 before the graphics offset is written, which the
                         // log line records as loading the BIOS default.

@@ -108,7 +108,7 @@ namespace CPUOC_Background.Model
                 bUILanguage = DCHU.ReadAppSettings(moduleId, subItemId, size);
                 // Britedor language together with custom id 5 (MIVOLIX) is remapped to 0x12; every
                 // other stored byte is returned unchanged.
-                if (bUILanguage[0] == (Byte)Customer.Britedor && GetCustomId() == 5)
+                if (bUILanguage[0] == (Byte)Customer.Britedor && GetCustomId() == (int)Customer.MIVOLIX)
                 {
                     language = 0x12;
                 }
