@@ -888,21 +888,21 @@ namespace ConsoleCPUOC_Background
 		/// </summary>
 		public static void SetPerformanceCoreNumber(int number)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(number);
-			WriteAppSettings(6, 29, 1, ref RatioCPU[0]); //write buffer
+			byte[] buffer = BitConverter.GetBytes(number);
+			WriteAppSettings(6, 29, 1, ref buffer[0]); //write buffer
 		}
 		public static void SetEfficientCoreNumber(int number)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(number);
-			WriteAppSettings(6, 30, 1, ref RatioCPU[0]);
+			byte[] buffer = BitConverter.GetBytes(number);
+			WriteAppSettings(6, 30, 1, ref buffer[0]);
 
 		}
 		public static void SetIsSavedFlag(int v)
 		{
 
-			byte[] RatioCPU = BitConverter.GetBytes(v);
+			byte[] buffer = BitConverter.GetBytes(v);
 
-			WriteAppSettings(6, 32, 1, ref RatioCPU[0]);
+			WriteAppSettings(6, 32, 1, ref buffer[0]);
 		}
 		/// <summary>
 		/// PL1 is a 4-byte int at offset 33, and PL2 is at 37 right after it.
@@ -910,9 +910,9 @@ namespace ConsoleCPUOC_Background
 		public static void SetPowerLimit1CurrentValue(int PL1)
 		{
 
-			byte[] RatioCPU = BitConverter.GetBytes(PL1);
+			byte[] buffer = BitConverter.GetBytes(PL1);
 
-			WriteAppSettings(6, 33, 4, ref RatioCPU[0]);
+			WriteAppSettings(6, 33, 4, ref buffer[0]);
 		}
 		/// <summary>
 		/// This is stored as a 4-byte IEEE single at offset 41 and read back with ToSingle.
@@ -920,35 +920,35 @@ namespace ConsoleCPUOC_Background
 		public static void SetPowerLimitTimeCurrentValue(float PL_Time)
 		{
 
-			byte[] RatioCPU = BitConverter.GetBytes(PL_Time);
+			byte[] buffer = BitConverter.GetBytes(PL_Time);
 
-			WriteAppSettings(6, 41, 4, ref RatioCPU[0]);
+			WriteAppSettings(6, 41, 4, ref buffer[0]);
 		}
 		public static void SetPowerLimit2CurrentValue(int PL2)
 		{
 
-			byte[] RatioCPU = BitConverter.GetBytes(PL2);
+			byte[] buffer = BitConverter.GetBytes(PL2);
 
-			WriteAppSettings(6, 37, 4, ref RatioCPU[0]);
+			WriteAppSettings(6, 37, 4, ref buffer[0]);
 
 		}
 		public static void SetCPUVR(int VR_Limit)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(VR_Limit);
-			WriteAppSettings(6, 49, 4, ref RatioCPU[0]);
+			byte[] buffer = BitConverter.GetBytes(VR_Limit);
+			WriteAppSettings(6, 49, 4, ref buffer[0]);
 
 		}
 		public static void SetCoreVoltage(int voltage)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(voltage);
+			byte[] buffer = BitConverter.GetBytes(voltage);
 
-			WriteAppSettings(6, 61, 4, ref RatioCPU[0]);
+			WriteAppSettings(6, 61, 4, ref buffer[0]);
 		}
 		public static void SetGraphicsVoltage(int voltage)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(voltage);
+			byte[] buffer = BitConverter.GetBytes(voltage);
 
-			WriteAppSettings(6, 69, 4, ref RatioCPU[0]);
+			WriteAppSettings(6, 69, 4, ref buffer[0]);
 		}
 		/// <summary>
 		/// The native call must not write past 256 bytes. On failure the zero-filled buffer is
@@ -972,9 +972,9 @@ namespace ConsoleCPUOC_Background
 
 		public static void SetCPUVRAuto(int auto)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(auto);
+			byte[] buffer = BitConverter.GetBytes(auto);
 
-			WriteAppSettings(6, 74, 1, ref RatioCPU[0]);
+			WriteAppSettings(6, 74, 1, ref buffer[0]);
 		}
 
 		/// <summary>
@@ -984,9 +984,9 @@ namespace ConsoleCPUOC_Background
 		public static void SetVoltageMode(int mode)
 		{
 
-			byte[] RatioCPU = BitConverter.GetBytes(mode);
+			byte[] buffer = BitConverter.GetBytes(mode);
 
-			WriteAppSettings(6, 73, 1, RatioCPU);
+			WriteAppSettings(6, 73, 1, buffer);
 		}
 		/// <summary>
 		/// This is a 4-byte float at offset 65, read back by GetP1OverrideVoltageValue.
@@ -994,9 +994,9 @@ namespace ConsoleCPUOC_Background
 		public static void SetOverrideVoltage(float OverRide)
 		{
 
-			byte[] RatioCPU = BitConverter.GetBytes(OverRide);
+			byte[] buffer = BitConverter.GetBytes(OverRide);
 
-			WriteAppSettings(6, 65, 4, ref RatioCPU[0]);
+			WriteAppSettings(6, 65, 4, ref buffer[0]);
 
 		}
 		
@@ -1030,9 +1030,9 @@ namespace ConsoleCPUOC_Background
 		/// </summary>
 		public static int GetRAMClock()
 		{
-			byte[] GetRAMClock = new byte[4];
-			ReadAppSettings(6, 23, 4, ref GetRAMClock[0]);
-			int ret = System.BitConverter.ToInt32(GetRAMClock, 0);
+			byte[] RAMClock = new byte[4];
+			ReadAppSettings(6, 23, 4, ref RAMClock[0]);
+			int ret = System.BitConverter.ToInt32(RAMClock, 0);
 			return ret;
 		}
 		public static int GetCPU_Temperature()
@@ -1046,9 +1046,9 @@ namespace ConsoleCPUOC_Background
 		
 		public static void SetFullScreen(int fullScreen)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(fullScreen);
+			byte[] buffer = BitConverter.GetBytes(fullScreen);
 
-			WriteAppSettings(6, 31, 1, ref RatioCPU[0]);
+			WriteAppSettings(6, 31, 1, ref buffer[0]);
 		}
 		//GetFullScreen
 		public static int GetFullScreen()
@@ -1064,13 +1064,13 @@ namespace ConsoleCPUOC_Background
 		/// </summary>
 		public static void SetXTUVersion(int major, int minor)
 		{
-			byte[] RatioCPU = BitConverter.GetBytes(major);
+			byte[] VersionMajor = BitConverter.GetBytes(major);
 
-			WriteAppSettings(6, 27, 1, ref RatioCPU[0]);
+			WriteAppSettings(6, 27, 1, ref VersionMajor[0]);
 
-			byte[] SetVersionMinor = BitConverter.GetBytes(minor);
+			byte[] VersionMinor = BitConverter.GetBytes(minor);
 
-			WriteAppSettings(6, 28, 1, ref SetVersionMinor[0]);
+			WriteAppSettings(6, 28, 1, ref VersionMinor[0]);
 		}
 	}
 }

@@ -18,7 +18,7 @@ internal partial class Program
         // The offset is one unsigned byte, so it is always 0 to 255 and can only raise each core's
         // ratio above its default, never lower it. The same offset is added to every core.
         int setRatioDefaultOffset = b[0];
-        decimal ratioOffset = 0.0m;
+        decimal activeValue = 0.0m;
         decimal defaultValue = 0.0m;
         // The log is gathered here and written once, at the end of the method, with one line per
         // core. Each line has either the target ratio or "null".
@@ -27,7 +27,7 @@ internal partial class Program
         //C1
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 29) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 29).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 29).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 29).DefaultValue;
             // DoubleCheck and SetCoreRatio both get the tuning control's Id (29 here).
             DoubleCheck(29, defaultValue + setRatioDefaultOffset, GlobalOCModel);
@@ -45,7 +45,7 @@ internal partial class Program
         //C2
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 30) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 30).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 30).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 30).DefaultValue;
             DoubleCheck(30, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(30, (int)(defaultValue + setRatioDefaultOffset));
@@ -59,7 +59,7 @@ internal partial class Program
         //C3
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 31) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 31).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 31).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 31).DefaultValue;
             DoubleCheck(31, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(31, (int)(defaultValue + setRatioDefaultOffset));
@@ -73,7 +73,7 @@ internal partial class Program
         //C4
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 32) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 32).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 32).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 32).DefaultValue;
             DoubleCheck(32, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(32, (int)(defaultValue + setRatioDefaultOffset));
@@ -87,7 +87,7 @@ internal partial class Program
         //C5
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 42) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 42).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 42).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 42).DefaultValue;
             DoubleCheck(42, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(42, (int)(defaultValue + setRatioDefaultOffset));
@@ -101,7 +101,7 @@ internal partial class Program
         //C6
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 43) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 43).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 43).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 43).DefaultValue;
             DoubleCheck(43, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(43, (int)(defaultValue + setRatioDefaultOffset));
@@ -115,7 +115,7 @@ internal partial class Program
         //C7
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 96) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 96).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 96).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 96).DefaultValue;
             DoubleCheck(96, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(96, (int)(defaultValue + setRatioDefaultOffset));
@@ -129,7 +129,7 @@ internal partial class Program
         //C8
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 97) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 97).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 97).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 97).DefaultValue;
             DoubleCheck(97, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(97, (int)(defaultValue + setRatioDefaultOffset));
@@ -143,7 +143,7 @@ internal partial class Program
         //C9
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 107) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 107).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 107).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 107).DefaultValue;
             DoubleCheck(107, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(107, (int)(defaultValue + setRatioDefaultOffset));
@@ -157,7 +157,7 @@ internal partial class Program
         //C10
         if (GlobalOCModel.TuningControls.Find(x => x.Id == 108) != null)
         {
-            ratioOffset = GlobalOCModel.TuningControls.Find(x => x.Id == 108).ActiveValue;
+            activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == 108).ActiveValue;
             defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 108).DefaultValue;
             DoubleCheck(108, defaultValue + setRatioDefaultOffset, GlobalOCModel);
             DCHU.SetCoreRatio(108, (int)(defaultValue + setRatioDefaultOffset));

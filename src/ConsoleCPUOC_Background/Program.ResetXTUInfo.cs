@@ -71,7 +71,7 @@ namespace ConsoleCPUOC_Background
                     strDebugLog = strDebugLog + "CPUOC_BG, SetXTUToXTU ERROR, CPU VR == null\r\n";
                 }
                 #endregion
-            #region Font_Override
+            #region Voltage override and offset
             // Control 140 is reset to the DefaultValue reported by the control itself.
             if (GlobalOCModel.TuningControls.Find(x => x.Id == 140) != null)
                 {
