@@ -137,9 +137,7 @@ namespace ConsoleCPUOC_Background
 		}
 		public static int GetDCHU_Data(int command, ref int data)
 		{
-			int ret = GetDCHU_Data_Integer(command, ref data);
-
-			return ret;
+			return GetDCHU_Data_Integer(command, ref data);
 		}
 		/// <summary>
 		/// strData is used both as the command and as the single payload byte. Convert.ToByte
@@ -151,15 +149,11 @@ namespace ConsoleCPUOC_Background
 
 			byte[] pack1 = new byte[256];
 			pack1[0] = Convert.ToByte(strData);
-			int ret = SetDCHU_Data(command, pack1, strData.Length);
-
-			return ret;
+			return SetDCHU_Data(command, pack1, strData.Length);
 		}
 		public static int GetDCHU_Data(int command, ref byte buffer)
 		{
-			int ret = GetDCHU_Data_Buffer(command, ref buffer);
-
-			return ret;
+			return GetDCHU_Data_Buffer(command, ref buffer);
 		}
 		/// <summary>
 		/// A null or empty buffer makes buffer[0] throw inside the try, so the result is 0.
@@ -188,7 +182,7 @@ namespace ConsoleCPUOC_Background
 			byte[] buffer = new byte[length];
 			try
 			{
-				int ret = ReadAppSettings(page, offset, length, ref buffer[0]);
+				ReadAppSettings(page, offset, length, ref buffer[0]);
 			}
 			catch
 			{
@@ -203,24 +197,21 @@ namespace ConsoleCPUOC_Background
 		{
 			byte[] PowerLimit1CurrentValue = new byte[4];
 			ReadAppSettings(6, 33, 4, ref PowerLimit1CurrentValue[0]);
-			int Limit = System.BitConverter.ToInt32(PowerLimit1CurrentValue, 0);
-			return Limit;
+			return System.BitConverter.ToInt32(PowerLimit1CurrentValue, 0);
 		}
 		//Get Power Limit Time
 		public static float GetPowerLimitTimeValue()
 		{
 			byte[] PowerLimitTimeValue = new byte[4];
 			ReadAppSettings(6, 41, 4, ref PowerLimitTimeValue[0]);
-			float Value = System.BitConverter.ToSingle(PowerLimitTimeValue, 0);
-			return Value;
+			return System.BitConverter.ToSingle(PowerLimitTimeValue, 0);
 		}
 		//Get Power Limit 2 Current Value
 		public static int GetPowerLimit2CurrentValue()
 		{
 			byte[] PowerLimit2CurrentValue = new byte[4];
 			ReadAppSettings(6, 37, 4, ref PowerLimit2CurrentValue[0]);
-			int Limit = System.BitConverter.ToInt32(PowerLimit2CurrentValue, 0);
-			return Limit;
+			return System.BitConverter.ToInt32(PowerLimit2CurrentValue, 0);
 		}
 
 		/// <summary>
@@ -231,40 +222,35 @@ namespace ConsoleCPUOC_Background
 		{
 			byte[] CPUVRAuto = new byte[4];
 			ReadAppSettings(6, 74, 1, ref CPUVRAuto[0]);
-			int auto = System.BitConverter.ToInt32(CPUVRAuto, 0);
-			return auto;
+			return System.BitConverter.ToInt32(CPUVRAuto, 0);
 		}
 		//GetCPU VR CurrentValue
 		public static int GetCPUVRCurrentValue()
 		{
 			byte[] CPUVRCurrentValue = new byte[4];
 			ReadAppSettings(6, 49, 4, ref CPUVRCurrentValue[0]);
-			int Value = System.BitConverter.ToInt32(CPUVRCurrentValue, 0);
-			return Value;
+			return System.BitConverter.ToInt32(CPUVRCurrentValue, 0);
 		}
 		//get CPU Voltage Offset
 		public static int GetCPUVoltageOffset()
 		{
 			byte[] CPUVoltageOffset = new byte[4];
 			ReadAppSettings(6, 61, 4, ref CPUVoltageOffset[0]);
-			int offset = System.BitConverter.ToInt32(CPUVoltageOffset, 0);
-			return offset;
+			return System.BitConverter.ToInt32(CPUVoltageOffset, 0);
 		}
 		//Get Graphics Voltage
 		public static int GetGraphicsVoltage()
 		{
 			byte[] GraphicsVoltage = new byte[4];
 			ReadAppSettings(6, 69, 4, ref GraphicsVoltage[0]);
-			int voltage = System.BitConverter.ToInt32(GraphicsVoltage, 0);
-			return voltage;
+			return System.BitConverter.ToInt32(GraphicsVoltage, 0);
 		}
 
 		public static float GetP1OverrideVoltageValue()
 		{
 			byte[] overrideV = new byte[4];
 			ReadAppSettings(6, 65, 4, ref overrideV[0]);
-			float resultV = System.BitConverter.ToSingle(overrideV, 0);
-			return resultV;
+			return System.BitConverter.ToSingle(overrideV, 0);
 		}
 		/// <summary>
 		/// An id not listed leaves the buffer zeroed and returns 0 without any read.
@@ -415,8 +401,7 @@ namespace ConsoleCPUOC_Background
 						break;
 					}
 			}
-			int Voltage = System.BitConverter.ToInt32(buffer, 0);
-			return Voltage;
+			return System.BitConverter.ToInt32(buffer, 0);
 		}
 		/// <summary>
 		/// Each id reads 2 bytes, at 2-byte spacing. A value above 0x7FFF comes back negative,
@@ -560,8 +545,7 @@ namespace ConsoleCPUOC_Background
 						break;
 					}
 			}
-			Int16 Voltage = (Int16)BitConverter.ToUInt16(buffer, 0);
-			return Voltage;
+			return (Int16)BitConverter.ToUInt16(buffer, 0);
 		}
 		/// <summary>
 		/// Unknown ids return 0. Ids 107 and 108 map to offsets 75 and 76, and ids 4500..4515 map
@@ -713,9 +697,7 @@ namespace ConsoleCPUOC_Background
 					}
 
 			}
-			int Result = System.BitConverter.ToInt32(buffer, 0);
-
-			return Result;
+			return System.BitConverter.ToInt32(buffer, 0);
 		}
 
 		//Get CPU Voltage Mode
@@ -723,15 +705,13 @@ namespace ConsoleCPUOC_Background
 		{
 			byte[] VModeData = new byte[4];
 			ReadAppSettings(6, 73, 1, ref VModeData[0]);
-			int vmode = System.BitConverter.ToInt32(VModeData, 0);
-			return vmode;
+			return System.BitConverter.ToInt32(VModeData, 0);
 		}
 
 		//Set CPUVoltageMode
 		public static void SetCPUVoltageMode(int mode)
 		{
 			byte[] VModeData = BitConverter.GetBytes(mode);
-			byte[] pack = new byte[4];
 			WriteAppSettings(6, 73, 1, ref VModeData[0]);
 		}
 		/// <summary>
@@ -961,7 +941,7 @@ namespace ConsoleCPUOC_Background
 			byte[] buffer = new byte[256];
 			try
 			{
-				int ret = GetDCHU_Data_Buffer(command, ref buffer[0]);
+				GetDCHU_Data_Buffer(command, ref buffer[0]);
 			}
 			catch
 			{
@@ -1004,8 +984,7 @@ namespace ConsoleCPUOC_Background
 		{
 			byte[] CPU_Freq = new byte[4];
 			ReadAppSettings(6, 9, 4, ref CPU_Freq[0]);
-			int ret = System.BitConverter.ToInt32(CPU_Freq, 0);
-			return ret;
+			return System.BitConverter.ToInt32(CPU_Freq, 0);
 		}
 		/// <summary>
 		/// This is the only 8-byte value, a double at offsets 13..20.
@@ -1014,15 +993,13 @@ namespace ConsoleCPUOC_Background
 		{
 			byte[] CPU_Voltage = new byte[8];
 			ReadAppSettings(6, 13, 8, ref CPU_Voltage[0]);
-			double ret = System.BitConverter.ToDouble(CPU_Voltage, 0);
-			return ret;
+			return System.BitConverter.ToDouble(CPU_Voltage, 0);
 		}
 		public static int GetCPU_Utilization()
 		{
 			byte[] CPU_utilization = new byte[4];
 			ReadAppSettings(6, 21, 1, ref CPU_utilization[0]);
-			int ret = System.BitConverter.ToInt32(CPU_utilization, 0);
-			return ret;
+			return System.BitConverter.ToInt32(CPU_utilization, 0);
 		}
 		/// <summary>
 		/// This is a 4-byte int at offsets 23..26, which overlaps the 1-byte fields read at 21 and
@@ -1032,15 +1009,13 @@ namespace ConsoleCPUOC_Background
 		{
 			byte[] RAMClock = new byte[4];
 			ReadAppSettings(6, 23, 4, ref RAMClock[0]);
-			int ret = System.BitConverter.ToInt32(RAMClock, 0);
-			return ret;
+			return System.BitConverter.ToInt32(RAMClock, 0);
 		}
 		public static int GetCPU_Temperature()
 		{
 			byte[] cpu_temperature = new byte[4];
 			ReadAppSettings(6, 22, 1, ref cpu_temperature[0]);
-			int ret = System.BitConverter.ToInt32(cpu_temperature, 0);
-			return ret;
+			return System.BitConverter.ToInt32(cpu_temperature, 0);
 		}
 
 		
@@ -1055,8 +1030,7 @@ namespace ConsoleCPUOC_Background
 		{
 			byte[] FullScreen = new byte[4];
 			ReadAppSettings(6, 31, 1, ref FullScreen[0]);
-			int ret = System.BitConverter.ToInt32(FullScreen, 0);
-			return ret;
+			return System.BitConverter.ToInt32(FullScreen, 0);
 		}
 		/// <summary>
 		/// These are two separate one-byte writes, and only the low byte of each number is kept.

@@ -99,12 +99,10 @@ namespace ConsoleCPUOC_Background
                 DCHU.WriteAppSettings(6, 110, 2, bTemp3);
                 temp += "Default_PL1=" + m.Default_PL1.ToString() + "\r\n";
 
-                Array.Clear(bTemp3, 0, 4);
                 bTemp3 = BitConverter.GetBytes(m.Default_PL2);
                 DCHU.WriteAppSettings(6, 112, 2, bTemp3);
                 temp += "Default_PL2=" + m.Default_PL2.ToString() + "\r\n";
 
-                Array.Clear(bTemp3, 0, 4);
                 bTemp3 = BitConverter.GetBytes(m.Default_PLTime);
                 DCHU.WriteAppSettings(6, 114, 4, bTemp3);
                 temp += "Default_PLTime=" + m.Default_PLTime.ToString() + "\r\n";

@@ -13,32 +13,27 @@ namespace CPUOC_Background.Model
 
         public int GetCPUFrequency()
         {
-            Int32 frequency = DCHU.GetCPU_Freq();
-            return frequency;
+            return DCHU.GetCPU_Freq();
         }
      
         public string GetCPUVoltage()
         {
-            string voltage = DCHU.GetCPU_Voltage().ToString();
-            return voltage;
+            return DCHU.GetCPU_Voltage().ToString();
         }
 
         public int GetCPUTemperature()
         {
-            int temperature = DCHU.GetCPU_Temperature();
-            return temperature;
+            return DCHU.GetCPU_Temperature();
         }
 
         public int GetCPUUtilization()
         {
-            int cpuUtilization = DCHU.GetCPU_Utilization();
-            return cpuUtilization;
+            return DCHU.GetCPU_Utilization();
         }
 
         public int GetMemoryFrequency()
         {
-            int memFrequency = DCHU.GetRAMClock();
-            return memFrequency;
+            return DCHU.GetRAMClock();
         }
 
         public bool IsSupport_CPUOC_WMI16()
@@ -243,7 +238,7 @@ namespace CPUOC_Background.Model
             int subItemId = 1;
             int moduleId = 1;
 
-            int iRet = DCHU.ReadAppSettings(moduleId, subItemId, size, ref powerMode[0]);
+            DCHU.ReadAppSettings(moduleId, subItemId, size, ref powerMode[0]);
             return powerMode[0];
         }
 

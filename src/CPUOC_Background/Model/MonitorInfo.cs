@@ -26,8 +26,7 @@ namespace CPUOC_Background.Model
         {
             if (null != monitors)
             {
-                var items = monitors.GetAvailableMonitors();
-                return items;
+                return monitors.GetAvailableMonitors();
             }
             return null;
         }

@@ -276,8 +276,7 @@ namespace CPUOC_Background.Model
 
         public PerformanceCounter InitializeRAMCounter()
         {
-            PerformanceCounter RAMCounter = new PerformanceCounter("Memory", "Available MBytes", true);
-            return RAMCounter;
+            return new PerformanceCounter("Memory", "Available MBytes", true);
         }
 
         /// <summary>

@@ -226,8 +226,7 @@ namespace CPUOC_Background.Model
 
         public PerformanceCounter InitializeRAMCounter()
         {
-            PerformanceCounter ramCounter = new PerformanceCounter("Memory", "Available MBytes", true);
-            return ramCounter;
+            return new PerformanceCounter("Memory", "Available MBytes", true);
         }
 
         void GetMemoryInfo()
@@ -1138,9 +1137,7 @@ namespace CPUOC_Background.Model
                 value = remote_temp;
 
 
-            int temp = (int)Math.Round(value, 0);
-
-            return temp;
+            return (int)Math.Round(value, 0);
         }
 
         public bool IsXTUServiceExist()
@@ -1260,8 +1257,7 @@ namespace CPUOC_Background.Model
                     // The Version constructor throws if the "sdk version" data is not a dotted
                     // version string. null means no entry matched, compared without regard to
                     // case.
-                    Version sdkVersion = new Version(item.Data);
-                    return sdkVersion;
+                    return new Version(item.Data);
                 }
             }
             return null;
