@@ -21,7 +21,7 @@ namespace ConsoleCPUOC_Background
         /// </summary>
         private static void SetDefaultRatioVRVoltageToXTU()
         {
-            bool isError =false;
+            bool bRestartRequired =false;
             decimal tuningValue = 0;
             decimal tuningValue2 = 0;
          
@@ -335,7 +335,7 @@ namespace ConsoleCPUOC_Background
             // DoubleCheck.
             if (null != GlobalOCModel.TuningControls.Find(x => x.Id == 140U))
             {
-                GlobalOCModel.Write_XTU(140, 0, out isError);
+                GlobalOCModel.Write_XTU(140, 0, out bRestartRequired);
                 msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU CPU voltage 0x8C, \r\n";
             }
             else
@@ -348,9 +348,8 @@ namespace ConsoleCPUOC_Background
                 // key would be truncated, so a key of 150.0 becomes id 150.
                 uint id_1 = (uint)pair.Key;
                 // Each override is set to zero, and the value stored in the table is never used.
-                // Unlike the offsets, no DoubleCheck follows, so a failed write shows up only in
-                // isError, and isError is overwritten by the next call.
-                GlobalOCModel.Write_XTU(id_1, 0, out isError);
+                // Unlike the offsets, no DoubleCheck follows, so a failed write goes unnoticed.
+                GlobalOCModel.Write_XTU(id_1, 0, out bRestartRequired);
                 msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU CPU voltage " + id_1 + ", \r\n";
             }
             // The offset table's values are the defaults checked after the zero write. Its keys
@@ -365,7 +364,7 @@ namespace ConsoleCPUOC_Background
                 tuningValue2 = GlobalOCModel.TuningControls.Find(x => x.Id == id).ActiveValue;
                 // Zero is written first and DoubleCheck then gets the stored default. When that
                 // default is not zero, DoubleCheck is the step that sets the final value.
-                GlobalOCModel.Write_XTU(id, 0, out isError);
+                GlobalOCModel.Write_XTU(id, 0, out bRestartRequired);
                 // The 100 ms pause gives the write time to take effect before DoubleCheck reads
                 // the control back. Without it, the check could compare against a value that is
                 // still stale.
@@ -389,7 +388,7 @@ namespace ConsoleCPUOC_Background
                 // change nothing, so the offset write moves it first and DoubleCheck brings it
                 // back to the exact default. With a default of 200, for example, 199 is written
                 // first and then checked against 200.
-                GlobalOCModel.Write_XTU(102U, tuningValue - 1, out isError);
+                GlobalOCModel.Write_XTU(102U, tuningValue - 1, out bRestartRequired);
                 Thread.Sleep(100);
                 DoubleCheck(102U, tuningValue, GlobalOCModel);
                 msg += "CPUOC_BG, SetDefaultRatioVRVoltageToXTU VR Value=" + tuningValue.ToString() + "\r\n";

@@ -18,7 +18,7 @@ namespace ConsoleCPUOC_Background
             decimal value = 0;
             decimal activeValue = 0;
             decimal defaultValue = 0;
-            Boolean isExecuteSuccess = false;
+            Boolean bRestartRequired = false;
 
             // The power limits PL1, PL2 and the PL time window are restored only when powerMode is
             // 2. In any other mode they keep whatever is currently set.
@@ -104,8 +104,8 @@ namespace ConsoleCPUOC_Background
                 if (GlobalOCModel.TuningControls.Find(x => x.Id == 140u) != null)
                 {
                     value = GlobalOCModel.TuningControls.Find(x => x.Id == 140u).DefaultValue;
-                    // The write result goes into isExecuteSuccess, but nothing reads it.
-                    GlobalOCModel.Write_XTU(140u, value, out isExecuteSuccess);
+                    // The restart flag goes into bRestartRequired, but nothing reads it.
+                    GlobalOCModel.Write_XTU(140u, value, out bRestartRequired);
                     log1 += "CPUOC_BG, LoadDefault CPU voltage 0x8C, defaultValue=" + value.ToString() + "\r\n";
                 }
                 else
@@ -126,7 +126,7 @@ namespace ConsoleCPUOC_Background
                 {
                     uint id = (uint)kvp.Key;
                     value = GlobalOCModel.TuningControls.Find(x => x.Id == id).DefaultValue;
-                    GlobalOCModel.Write_XTU(id, value, out isExecuteSuccess);
+                    GlobalOCModel.Write_XTU(id, value, out bRestartRequired);
                     log1 += "CPUOC_BG, LoadDefault override voltage id=" + id.ToString() + ", defaultValue=" + value.ToString() + "\r\n";
                 }
                 #endregion
@@ -143,7 +143,7 @@ namespace ConsoleCPUOC_Background
                     activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == id).ActiveValue;
                     // Writing 0 first puts each offset at a known value before the stored default
                     // is checked against it.
-                    GlobalOCModel.Write_XTU(id, 0, out isExecuteSuccess);
+                    GlobalOCModel.Write_XTU(id, 0, out bRestartRequired);
                     // The 100 ms pause comes between the zero write and the DoubleCheck for the
                     // same id. It is paid once per dictionary entry.
                     System.Threading.Thread.Sleep(100);

@@ -51,7 +51,7 @@ namespace ConsoleCPUOC_Background
             decimal defaultValue = 0;
             decimal activeValue = 0;
             // Receives the out flag from every Write_XTU call and is overwritten each time.
-            bool goingtoChange = false;
+            bool bRestartRequired = false;
             #region CPU VR
             // List.Find returns the first match or null. The null check lets a CPU without this
             // control skip the step instead of failing.
@@ -76,7 +76,7 @@ namespace ConsoleCPUOC_Background
             if (GlobalOCModel.TuningControls.Find(x => x.Id == 140) != null)
                 {
                 defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == 140).DefaultValue;
-                GlobalOCModel.Write_XTU(140, defaultValue, out goingtoChange);
+                GlobalOCModel.Write_XTU(140, defaultValue, out bRestartRequired);
                 strDebugLog = strDebugLog + "CPUOC_BG, SetXTUToXTU override voltage 0x8C, defaultValue= " + defaultValue.ToString() + "\r\n";
                 }
                 else
@@ -91,7 +91,7 @@ namespace ConsoleCPUOC_Background
                     uint Id = (uint)row.Key;
                     defaultValue = GlobalOCModel.TuningControls.Find(x => x.Id == Id).DefaultValue;
                     // Writes 0 directly through Write_XTU, with no DoubleCheck afterwards.
-                    GlobalOCModel.Write_XTU(Id, 0, out goingtoChange);
+                    GlobalOCModel.Write_XTU(Id, 0, out bRestartRequired);
                     strDebugLog = strDebugLog + "CPUOC_BG, SetXTUToXTU override voltage id=" + Id.ToString() + ", defaultValue= " + defaultValue.ToString() + "\r\n";
                 }
             // Each offset control is written to 0. After a 100 ms pause, DoubleCheck is given the
@@ -104,7 +104,7 @@ namespace ConsoleCPUOC_Background
                     // A missing id makes Find return null, and reading ActiveValue from null
                     // throws. Every key must therefore be present in TuningControls.
                     activeValue = GlobalOCModel.TuningControls.Find(x => x.Id == Id).ActiveValue;
-                    GlobalOCModel.Write_XTU(Id, 0, out goingtoChange);
+                    GlobalOCModel.Write_XTU(Id, 0, out bRestartRequired);
                 // Keeps a fixed 100 ms gap between the write of 0 and the DoubleCheck for the same
                 // id.
                 System.Threading.Thread.Sleep(100);
