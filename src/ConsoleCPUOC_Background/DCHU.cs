@@ -94,7 +94,6 @@ namespace ConsoleCPUOC_Background
 		/// </summary>
 		public static int GetPowerMode()
 		{
-			int WMI_comm = (0x100 + 0x01);// WMI Command
 			int Page = 1;
 			int Offset_PowerMode = 1;
 			int Len = 1;

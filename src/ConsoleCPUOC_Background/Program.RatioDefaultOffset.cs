@@ -10,7 +10,6 @@ internal partial class Program
 {
     private static void SetRatioDefaultOffset()
     {
-        bool saveEnable = false;
         byte[] b = new byte[1];
         // One byte is read from the app settings at 6, 252 into b[0]. b has length 1 to hold
         // exactly that byte.

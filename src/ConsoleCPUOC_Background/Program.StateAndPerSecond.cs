@@ -165,7 +165,6 @@ namespace ConsoleCPUOC_Background
         // if IsCoreVoltageReadable==false, use avaialble monitors to write fake voltage to enable offset tab
         static void WriteAverageVoltage()
         {
-            string voltage_text = "";
 
             decimal sum_Voltage = 0;
             double divisor_Voltage = 0;

@@ -332,7 +332,6 @@ namespace CPUOC_Background.Model
         {
             string debug_string = "";
             UInt32 Temp = 0;
-            Int32 Temp2 = 0;
             try
             {
 
@@ -526,7 +525,6 @@ namespace CPUOC_Background.Model
                 SupportedValues = TuningControls.Find(x => x.Id == 0x30).SupportedValues;
                 DefaultValue = TuningControls.Find(x => x.Id == 0x30).DefaultValue;
 
-                List<decimal> supportedValues_test = new List<decimal>();
                 for (int i = 0; i < SupportedValues.Count; i++)
                 {
                     // This string is decimal.MaxValue. The SDK list can contain it, and it is

@@ -270,7 +270,6 @@ namespace CPUOC_Background.Model
             string message = "";
 
             uint hx = 0;   // temp
-            int d = 0;  // temp
             try
             {
                 byte[] WMI_Buffer = new byte[256];
